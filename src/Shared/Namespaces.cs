@@ -1,0 +1,8 @@
+// Names that other files use for types declared once under their fullest name.
+global using QueryOptions = ConfigSection;
+global using QueryField = QueryParameter;
+
+// Imported by ReportBuilder.3.cs; nothing is taken from them.
+namespace Shared.Data { }
+
+namespace Shared.Other { }
