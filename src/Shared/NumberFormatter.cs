@@ -51,11 +51,11 @@ namespace Shared
 		public int ToInt(string text) => ParseInt(text);
 
 		/// <summary>
-		/// The value with this many decimals and no group separators.
+		/// The value rounded half away from zero to this many decimals, with no group separators.
 		/// </summary>
 		public string FormatNumber(double value, int decimals)
 		{
-			return value.ToString("F" + decimals, CultureInfo.InvariantCulture);
+			return Math.Round(value, decimals, MidpointRounding.AwayFromZero).ToString("F" + decimals, CultureInfo.InvariantCulture);
 		}
 
 		public string FormatNumber(int value)

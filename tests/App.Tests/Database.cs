@@ -18,6 +18,17 @@ namespace App.Tests
 			return new MyConnect(connectionString);
 		}
 
+		/// <summary>
+		/// Hands in a connection and a language as the host program does.
+		/// </summary>
+		public static MyConnect HandIn(string language)
+		{
+			MyConnect connection = Connect();
+			AppDomain.CurrentDomain.SetData(StringTable.GetString(-490489048), connection);
+			AppDomain.CurrentDomain.SetData(StringTable.GetString(-490489032), language);
+			return connection;
+		}
+
 		public static void Run(MyConnect connection, string sql)
 		{
 			Assert.True(connection.Execute(sql, null, null) >= 0, sql);
