@@ -47,7 +47,7 @@ public sealed partial class ReportBuilder
         // One list is shared by several queries. It is cleared before each new parameter set, and
         // the IVA section later replaces its fifth entry by index.
         List<QueryParameter> _lcmp = new List<QueryParameter>();
-        string _mesesName = bff(configReader.clv(StringTable.ckg(-490502808), null, null, null));
+        string _mesesName = StripSeparators(configReader.clv(StringTable.ckg(-490502808), null, null, null));
         Mouse.OverrideCursor = Cursors.Wait;
         foreach (SelectableItem _ano in _anos)
         {
@@ -108,17 +108,17 @@ public sealed partial class ReportBuilder
                         j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521568), _mesesName, null));
                         j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521550), _CIAdjunto, null));
                         j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521532), _CIAdjuntoOrder, null));
-                        j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521514), bff(_qMov.FieldGet(StringTable.ckg(-490498554))), null));
+                        j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521514), StripSeparators(_qMov.FieldGet(StringTable.ckg(-490498554))), null));
                         // The ref results of this call fill the holder rows. The name row is
                         // skipped when the name comes back empty.
-                        bff(_qMov.FieldGet(StringTable.ckg(-490494097)).Trim(), ref nome, ref morada, ref localidade);
+                        SplitLabel(_qMov.FieldGet(StringTable.ckg(-490494097)).Trim(), ref nome, ref morada, ref localidade);
                         if (nome != string.Empty) { j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521480), nome, null)); }
                         j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521462), morada, null));
                         j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521444), localidade, null));
                         // The alternative field is used unless it is blank after trimming, in
                         // which case the first field is used. Only morada and localidade from this
                         // second call are written; nome from it goes unused.
-                        bff(_qMov.FieldGet(StringTable.ckg(-490528089)).Trim() == string.Empty ? _qMov.FieldGet(StringTable.ckg(-490494097)) : _qMov.FieldGet(StringTable.ckg(-490528089)), ref nome, ref morada, ref localidade);
+                        SplitLabel(_qMov.FieldGet(StringTable.ckg(-490528089)).Trim() == string.Empty ? _qMov.FieldGet(StringTable.ckg(-490494097)) : _qMov.FieldGet(StringTable.ckg(-490528089)), ref nome, ref morada, ref localidade);
                         j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521426), morada, null));
                         j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521424), localidade, null));
                         j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521406), numberFormatter.amv(_qMov.FieldGetDate(StringTable.ckg(-490498979))), null));

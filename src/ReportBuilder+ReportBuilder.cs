@@ -69,9 +69,9 @@ public sealed partial class ReportBuilder
                             }
                         }
                     }
-                    double balance = numberFormatter.nbd(FindKeyIndex(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508337))));
-                    balance -= numberFormatter.nbd(FindKeyIndex(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508312))));
-                    balance -= numberFormatter.nbd(FindKeyIndex(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508798))));
+                    double balance = numberFormatter.nbd(ReadLineValue(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508337))));
+                    balance -= numberFormatter.nbd(ReadLineValue(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508312))));
+                    balance -= numberFormatter.nbd(ReadLineValue(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508798))));
                     ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508764)), lineOperation, balance, true);
                 }
                 else

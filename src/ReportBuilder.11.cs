@@ -92,7 +92,7 @@ public sealed partial class ReportBuilder
                     writer.Add(header, new ReportRow(StringTable.Get(-490521140), StringTable.Get(-490521132), null));
                     var nameNode = writer.Add(header, new ReportRow(StringTable.Get(-490521106), (string)null));
                     writer.Add(nameNode, new ReportRow(StringTable.Get(-490521094), q.FieldGet(StringTable.Get(-490494097)).Trim(), null));
-                    writer.Add(nameNode, new ReportRow(StringTable.Get(-490529227), NormalizeCode(q.FieldGet(StringTable.Get(-490498554))), null));
+                    writer.Add(nameNode, new ReportRow(StringTable.Get(-490529227), StripSeparators(q.FieldGet(StringTable.Get(-490498554))), null));
                     writer.Add(header, new ReportRow(StringTable.Get(-490512994), q.FieldGet(StringTable.Get(-490494097)).Trim(), null));
                     // lp is the parent of every row added through AddField.
                     lp = writer.Add(body, new ReportRow(StringTable.Get(-490521598), (string)null));
@@ -116,11 +116,11 @@ public sealed partial class ReportBuilder
                     }
                     else
                         AddField(StringTable.Get(-490520105), StringTable.Get(-490525323));
-                    AddField(StringTable.Get(-490528409), NormalizeCode(q.FieldGet(StringTable.Get(-490498554))));
+                    AddField(StringTable.Get(-490528409), StripSeparators(q.FieldGet(StringTable.Get(-490498554))));
 
                     string namePart1 = string.Empty, namePart2 = string.Empty, namePart3 = string.Empty;
                     // Empty name parts are left out.
-                    SplitName(q.FieldGet(StringTable.Get(-490494097)).Trim(), ref namePart1, ref namePart2, ref namePart3);
+                    SplitLabel(q.FieldGet(StringTable.Get(-490494097)).Trim(), ref namePart1, ref namePart2, ref namePart3);
                     if (namePart1 != string.Empty)
                         AddField(StringTable.Get(-490532245), namePart1);
                     if (namePart2 != string.Empty)
@@ -130,7 +130,7 @@ public sealed partial class ReportBuilder
                     AddField(StringTable.Get(-490520071), q.FieldGet(StringTable.Get(-490526719)) == StringTable.Get(-490526689) ? StringTable.Get(-490496323) : StringTable.Get(-490493315));
                     // A blank second name falls back to the main name. Only parts 2 and 3 of this
                     // split are written.
-                    SplitName(q.FieldGet(StringTable.Get(-490528089)).Trim() == string.Empty ? q.FieldGet(StringTable.Get(-490494097)).Trim() : q.FieldGet(StringTable.Get(-490528089)).Trim(), ref namePart1, ref namePart2, ref namePart3);
+                    SplitLabel(q.FieldGet(StringTable.Get(-490528089)).Trim() == string.Empty ? q.FieldGet(StringTable.Get(-490494097)).Trim() : q.FieldGet(StringTable.Get(-490528089)).Trim(), ref namePart1, ref namePart2, ref namePart3);
                     if (namePart2 != string.Empty)
                         AddField(StringTable.Get(-490520565), namePart2);
                     if (namePart3 != string.Empty)
@@ -148,7 +148,7 @@ public sealed partial class ReportBuilder
                     // and any rest in a second. Example: an 11-character code gives an 8-character
                     // code and a 3-character suffix. The suffix is taken before the code is cut,
                     // because cutting first would lose it.
-                    var code = NormalizeCode(q.FieldGet(StringTable.Get(-490501415)));
+                    var code = StripSeparators(q.FieldGet(StringTable.Get(-490501415)));
                     string suffix;
                     if (code.Length > 8)
                         suffix = code.Substring(8);
@@ -581,7 +581,7 @@ public sealed partial class ReportBuilder
                             {
                                 AddField(StringTable.Get(-490536520), StringTable.Get(-490496323));
                                 AddField(StringTable.Get(-490536502), q.FieldGet(StringTable.Get(-490494097)).Trim());
-                                AddField(StringTable.Get(-490517416), NormalizeCode(q.FieldGet(StringTable.Get(-490498554))));
+                                AddField(StringTable.Get(-490517416), StripSeparators(q.FieldGet(StringTable.Get(-490498554))));
                                 var addressParams = new List<QueryParameter>();
                                 var addressParam = new QueryParameter();
                                 addressParam.SetName(StringTable.Get(-490506240));
@@ -611,10 +611,10 @@ public sealed partial class ReportBuilder
                                             int months = 0;
                                             int partialMonths = 0;
                                             AddField(StringTable.Get(-490517372), StringTable.Get(-490525323));
-                                            AddField(StringTable.Get(-490517354), NormalizeCode(q.FieldGet(StringTable.Get(-490498554))));
+                                            AddField(StringTable.Get(-490517354), StripSeparators(q.FieldGet(StringTable.Get(-490498554))));
                                             AddField(StringTable.Get(-490517320), q.FieldGet(StringTable.Get(-490494097)).Trim());
                                             if (address.FieldGet(StringTable.Get(-490506206)).Trim() != string.Empty)
-                                                AddField(StringTable.Get(-490517302), NormalizeCode(address.FieldGet(StringTable.Get(-490506206))));
+                                                AddField(StringTable.Get(-490517302), StripSeparators(address.FieldGet(StringTable.Get(-490506206))));
                                             if (address.FieldGet(StringTable.Get(-490506172)).Trim() != string.Empty)
                                                 AddField(StringTable.Get(-490517284), address.FieldGet(StringTable.Get(-490506172)).Trim());
                                             AddField(StringTable.Get(-490517266), StringTable.Get(-490525323));
@@ -711,7 +711,7 @@ public sealed partial class ReportBuilder
                                     if (address.Status)
                                     {
                                         string monthFormat = StringTable.Get(-490516652);
-                                        string addressCode = NormalizeCode(address.FieldGet(StringTable.Get(-490506206)));
+                                        string addressCode = StripSeparators(address.FieldGet(StringTable.Get(-490506206)));
                                         AddField(StringTable.Get(-490516634), addressCode);
                                         AddField(StringTable.Get(-490516600), address.FieldGet(StringTable.Get(-490506172)).Trim());
                                         var monthParams = new List<QueryParameter>();

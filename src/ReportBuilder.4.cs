@@ -412,7 +412,7 @@ public sealed partial class ReportBuilder {
                     WriteRecordDetails(transaction, detailLines, year, month, records,
                                        lineFormat, companyName, department, percentText,
                                        periodStart, periodEnd);
-                    CalculateTotals(transaction, detailLines, resultRows, year, month, records,
+                    WriteSummaryRows(transaction, detailLines, resultRows, year, month, records,
                                     shiftNumber, lineFormat, amountFormat, extraFormat,
                                     companyName, department, percentText, periodStart, periodEnd,
                                     typeLabels, types, keyFormat, ref firstTotal, ref secondTotal,
