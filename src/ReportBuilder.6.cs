@@ -54,7 +54,7 @@ public sealed partial class ReportBuilder
             needColumns = 0;
             // iMaxi caps the page number the inner loops may fill: pages 1 to 4.
             iMaxi = 4;
-            while (s.Status)
+            while (s.Status && needColumns < iMaxi)
             {
                 needColumns += 1;
                 // The page's own field is named from the page number passed to PadNumber with
@@ -62,10 +62,10 @@ public sealed partial class ReportBuilder
                 // FormatNumber(2.0, 0).
                 var def = string.Format(StringTable.GetString(-490507660), numberFormatter.PadNumber(needColumns, 4));
                 ApplyOperation(lines, def, section, numberFormatter.FormatNumber((double)needColumns, 0));
-                while (s.Status && needColumns <= iMaxi)
+                if (s.Status && needColumns <= iMaxi)
                 {
                     // i picks the slot on the page. Slot numbers are i + 50, so i = 0, 1, 2 gives
-                    // 50, 51, 52. i goes back to 0 every time this loop is re-entered.
+                    // 50, 51, 52. i goes back to 0 on each new page.
                     i = 0;
                     // Stops after three records or when the query runs out of rows, whichever
                     // comes first.

@@ -152,7 +152,7 @@ public sealed partial class ReportBuilder {
 		int position;
 		List<QueryParameter> parameters = new List<QueryParameter>();
 
-		keyPattern = "·{0}-{1}-6-{2}-{3}";
+		keyPattern = "·{0}-{1}";
 		itemNumber = 0;
 		for ( index = 0; index < 4; index++ ) {
 			position = FindKeyIndex(results, string.Format(keyFormat, evaluationId, iacjId, iippId, itemIds[index], "P6302"));
@@ -217,7 +217,7 @@ public sealed partial class ReportBuilder {
 					// From here on, keys carry the row number as an extra slot. The shorter
 					// item-level pattern is not needed again, because the method returns after
 					// this item.
-					keyPattern = "·{0}-{1}-6-{2}-{3}-{4}-{5}";
+					keyPattern = "·{0}-{1}-{2}";
 					while ( detailQuery.Status ) {
 						// Detail records are written in blocks of four rows, numbered 350 to 353;
 						// when a block fills, the item number goes up and the row restarts at 350.
@@ -421,7 +421,7 @@ public sealed partial class ReportBuilder {
 				if ( itemCodes[index] != string.Empty && itemCodes[index] != "SLD" ) {
 					// The item slot is fixed at 1, so every qualifying item writes into the same
 					// set of keys.
-					keyPattern = "·{0}-{1}-2-{2}";
+					keyPattern = "·{0}-{1}";
 					parameters.Clear();
 					QueryParameter evaluationParameter = new QueryParameter();
 					evaluationParameter.qd("id_pd_evaluacion_tb");
@@ -463,27 +463,27 @@ public sealed partial class ReportBuilder {
 						reviewQuery.FreeQuery();
 						// Each remark line is written only when its field is not empty.
 						if ( evaluationQuery.FieldGet("c_problemacion") != string.Empty ) {
-							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-2-5"), amountOperation,
+							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-2-5"), operation,
 								evaluationQuery.FieldGet("c_problemacion").Trim());
 						}
 						if ( evaluationQuery.FieldGet("c_asp_cualitativo1") != string.Empty ) {
-							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-5-3"), amountOperation,
+							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-5-3"), operation,
 								evaluationQuery.FieldGet("c_asp_cualitativo1").Trim());
 						}
 						if ( evaluationQuery.FieldGet("c_medidas_preventivas") != string.Empty ) {
-							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-5-4"), amountOperation,
+							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-5-4"), operation,
 								evaluationQuery.FieldGet("c_medidas_preventivas").Trim());
 						}
 						if ( evaluationQuery.FieldGet("c_analisis_aspecto_humano") != string.Empty ) {
-							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-5-6"), amountOperation,
+							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-5-6"), operation,
 								evaluationQuery.FieldGet("c_analisis_aspecto_humano").Trim());
 						}
 						if ( evaluationQuery.FieldGet("c_observa_sup_fiscaliza") != string.Empty ) {
-							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-2-7"), amountOperation,
+							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-2-7"), operation,
 								evaluationQuery.FieldGet("c_observa_sup_fiscaliza").Trim());
 						}
 						if ( evaluationQuery.FieldGet("c_asp_cualitativo") != string.Empty ) {
-							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-2-6"), amountOperation,
+							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-2-6"), operation,
 								evaluationQuery.FieldGet("c_asp_cualitativo").Trim());
 						}
 					}

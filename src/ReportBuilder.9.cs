@@ -101,7 +101,10 @@ public sealed partial class ReportBuilder
                                 // This line key may already have been written under section in the
                                 // block above. Here it is written again when the stored balance is
                                 // positive.
-                                ApplyNumericOperation(detailLines, string.Format(lineFormat, row, StringTable.GetString(-490511849)), section, results[index].GetDouble(), false);
+                                if (index >= 0)
+                                {
+                                    ApplyNumericOperation(detailLines, string.Format(lineFormat, row, StringTable.GetString(-490511849)), section, results[index].GetDouble(), false);
+                                }
                                 otherIndex = FindKeyIndex(results, string.Format(keyFormat, prefix, account, branch, keys[i], StringTable.GetString(-490511780)));
                                 if (otherIndex >= 0 && hasExchange)
                                 {
