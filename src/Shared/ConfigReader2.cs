@@ -10,8 +10,6 @@ namespace Shared
 	/// </summary>
 	public class ConfigReader2
 	{
-		private static MyConnect Connection => (MyConnect)NumberFormatter.Resolve(StringTable.GetString(-490489048));
-
 		/// <summary>
 		/// The setting's value, "" when there is none; read inside the transaction when one is
 		/// given.
@@ -50,7 +48,7 @@ namespace Shared
 			QueryParameter key = new QueryParameter();
 			key.SetName(keyField);
 			key.SetValue(keyValue);
-			MyQuery query = Connection.AddQuery(string.Format("SELECT {0} FROM {1} WHERE {2} = ?", resultField, table, keyField), new List<QueryParameter> { key }, true, transaction);
+			MyQuery query = MyConnect.HandedIn.AddQuery(string.Format("SELECT `{0}` FROM `{1}` WHERE `{2}` = ?", resultField, table, keyField), new List<QueryParameter> { key }, true, transaction);
 			string value = query.FieldGet(resultField);
 			query.FreeQuery();
 			return value;

@@ -25,8 +25,7 @@ namespace Shared
 			QueryParameter nameParameter = new QueryParameter();
 			nameParameter.SetName("name");
 			nameParameter.SetValue(key);
-			MyConnect connection = (MyConnect)NumberFormatter.Resolve(StringTable.GetString(-490489048));
-			MyQuery query = connection.AddQuery("SELECT text FROM messages WHERE language = ? AND name = ?", new List<QueryParameter> { languageParameter, nameParameter }, true);
+			MyQuery query = MyConnect.HandedIn.AddQuery("SELECT text FROM messages WHERE language = ? AND name = ?", new List<QueryParameter> { languageParameter, nameParameter }, true);
 			string text = query.Status ? query.FieldGet("text") : key;
 			query.FreeQuery();
 			return text;

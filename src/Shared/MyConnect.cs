@@ -21,6 +21,11 @@ namespace Shared
 		}
 
 		/// <summary>
+		/// The connection the host program handed in with AppDomain.SetData.
+		/// </summary>
+		internal static MyConnect HandedIn => (MyConnect)NumberFormatter.Resolve(StringTable.GetString(-490489048));
+
+		/// <summary>
 		/// Runs a query and reads all its rows, so several queries can stay open at once. A
 		/// statement that fails gives a query whose Status is false.
 		/// </summary>

@@ -127,19 +127,19 @@ namespace Shared
 		/// </summary>
 		public int Insert(string table, ConfigSection transaction)
 		{
-			string sql = string.Format("INSERT INTO {0} ({1}) VALUES ({2})", table, string.Join(", ", fields.Select(field => field.Key)), string.Join(", ", fields.Select(field => "?")));
+			string sql = string.Format("INSERT INTO `{0}` (`{1}`) VALUES ({2})", table, string.Join("`, `", fields.Select(field => field.Key)), string.Join(", ", fields.Select(field => "?")));
 			return connection.Execute(sql, fields.Select(field => field.Value), transaction);
 		}
 
 		public int Update(string table, string where, List<QueryParameter> parameters, ConfigSection transaction)
 		{
-			string sql = string.Format("UPDATE {0} SET {1} WHERE {2}", table, string.Join(", ", fields.Select(field => field.Key + " = ?")), where);
+			string sql = string.Format("UPDATE `{0}` SET {1} WHERE {2}", table, string.Join(", ", fields.Select(field => "`" + field.Key + "` = ?")), where);
 			return connection.Execute(sql, fields.Select(field => field.Value).Concat(parameters.Select(parameter => (object)parameter.Value)), transaction);
 		}
 
 		public int Delete(string table, string where, List<QueryParameter> parameters, ConfigSection transaction)
 		{
-			return connection.Execute(string.Format("DELETE FROM {0} WHERE {1}", table, where), parameters.Select(parameter => (object)parameter.Value), transaction);
+			return connection.Execute(string.Format("DELETE FROM `{0}` WHERE {1}", table, where), parameters.Select(parameter => (object)parameter.Value), transaction);
 		}
 
 		private object Value(string name)

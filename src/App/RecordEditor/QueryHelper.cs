@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using System.Windows.Controls;
+
+namespace App.RecordEditor {
+
+    /// <summary>
+    /// The record editor's queries: its record, single columns of other tables, and its date check.
+    /// </summary>
+    public class QueryHelper : Shared.ConfigReader2 {
+
+        private readonly Shared.NumberFormatter formatter = new Shared.NumberFormatter();
+
+        /// <summary>
+        /// The record with this key, from the table and key column the editor saves to.
+        /// </summary>
+        public Shared.MyQuery clx(string key, ConfigSection transaction) {
+            QueryParameter parameter = new QueryParameter();
+            parameter.SetName(StringTable.ckg(-490498431));
+            parameter.SetValue(key);
+            return Shared.MyConnect.HandedIn.AddQuery(string.Format("SELECT * FROM `{0}` WHERE `{1}` = ?", StringTable.ckg(-490480522), StringTable.ckg(-490498431)), new List<QueryParameter> { parameter }, true, transaction);
+        }
+
+        /// <summary>
+        /// The date must be a date, and the end date, when there is one, a date not before it.
+        /// </summary>
+        public bool clv(string name, TextBox date, TextBox rate, TextBox limit, TextBox endDate) {
+            System.DateTime start = this.formatter.ParseDate(date.Text);
+            System.DateTime end = this.formatter.ParseDate(endDate.Text);
+            return start.Year != 1 && (endDate.Text == string.Empty || (end.Year != 1 && end >= start));
+        }
+    }
+
+    /// <summary>
+    /// Created with the editor; it holds no checks of its own.
+    /// </summary>
+    public class ValidationHelper {
+    }
+
+    /// <summary>
+    /// The calling form's record set, read from a query.
+    /// </summary>
+    public class RecordSet {
+
+        private readonly Shared.MyQuery query;
+
+        public RecordSet(Shared.MyQuery query) {
+            this.query = query;
+        }
+
+        /// <summary>
+        /// The column's value in the current row.
+        /// </summary>
+        public string blb(string column) {
+            return this.query.FieldGet(column);
+        }
+    }
+}
