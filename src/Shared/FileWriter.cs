@@ -53,11 +53,4 @@ namespace Shared
 			stream = null;
 		}
 	}
-
-	/// <summary>
-	/// Where a note of an export goes; nothing writes one yet.
-	/// </summary>
-	public class ReportTarget
-	{
-	}
 }

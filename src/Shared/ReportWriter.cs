@@ -175,4 +175,11 @@ namespace Shared
 			xml.WriteEndElement();
 		}
 	}
+
+	/// <summary>
+	/// Where a note of an export goes; nothing writes one yet.
+	/// </summary>
+	public class ReportTarget
+	{
+	}
 }
