@@ -305,9 +305,9 @@ public sealed partial class ReportBuilder
     {
         int queryIndex;
         int index = FindIndex(totals, StringTable.GetString(-490514926));
-        // This combined total is only ever added to, starting from whatever value it already
-        // holds. A missing source adds an empty value.
-        ApplyOperation(totals, StringTable.GetString(-490514906), addOperation, index >= 0 ? totals[index].bvf() : string.Empty);
+        // This combined total is first set, which replaces any value left by an earlier shift,
+        // and then added to. A missing source gives an empty value.
+        ApplyOperation(totals, StringTable.GetString(-490514906), setOperation, index >= 0 ? totals[index].bvf() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490508784));
         ApplyOperation(totals, StringTable.GetString(-490514906), addOperation, index >= 0 ? totals[index].bvf() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490508587));

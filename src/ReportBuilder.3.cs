@@ -829,11 +829,9 @@ public sealed partial class ReportBuilder {
                                             date = new DateTime(numberFormatter.ToInt(year), numberFormatter.ToInt(extraQuery.FieldGet(StringTable.GetString(-490532430)).Substring(0, 2)), numberFormatter.ToInt(extraQuery.FieldGet(StringTable.GetString(-490532430)).Substring(2, 2)));
                                             writer.AddNode(dataNode, new ReportRow(groupName, rowName, string.Format(StringTable.GetString(-490529268), index), date.Year != 1 ? numberFormatter.FormatDate(date) : string.Empty, null));
                                         }
-                                        // These two rows read dates from periodQuery after the
-                                        // loop at 491 has advanced it past its last row.
                                         if (extraQuery.FieldGet(StringTable.GetString(-490532396)) == StringTable.GetString(-490494205)) {
-                                            writer.AddNode(dataNode, new ReportRow(groupName, rowName, string.Format(StringTable.GetString(-490529249), index), numberFormatter.FormatDate(periodQuery.FieldGetDate(StringTable.GetString(-490474090))), null));
-                                            writer.AddNode(dataNode, new ReportRow(groupName, rowName, string.Format(StringTable.GetString(-490529246), index), numberFormatter.FormatDate(periodQuery.FieldGetDate(StringTable.GetString(-490474076))), null));
+                                            writer.AddNode(dataNode, new ReportRow(groupName, rowName, string.Format(StringTable.GetString(-490529249), index), numberFormatter.FormatDate(periodStart), null));
+                                            writer.AddNode(dataNode, new ReportRow(groupName, rowName, string.Format(StringTable.GetString(-490529246), index), numberFormatter.FormatDate(periodEnd), null));
                                         }
                                     }
                                     entryNumber++;

@@ -321,7 +321,7 @@ public sealed partial class ReportBuilder {
                         continue;
                     }
                     // These accumulators start at zero for every shift. They are passed by ref
-                    // through CalculateTotals and WriteSummaryRows, so values from one shift never
+                    // through both WriteSummaryRows calls, so values from one shift never
                     // carry into the next.
                     bool rowFlag = false;
                     totalFlag = false;
@@ -406,8 +406,8 @@ public sealed partial class ReportBuilder {
                                        StringTable.GetString(-490496323));
                     }
                     // The order of these calls matters. firstTotal, secondTotal, thirdTotal and
-                    // rowFlag reach WriteSummaryRows only through the refs filled by
-                    // CalculateTotals. totalFlag, also set there by ref, is then passed by value
+                    // rowFlag reach the second WriteSummaryRows only through the refs filled by
+                    // the first one, which calculates them. totalFlag, also set there by ref, is then passed by value
                     // to AppendQueryReport.
                     WriteRecordDetails(transaction, detailLines, year, month, records,
                                        lineFormat, companyName, department, percentText,

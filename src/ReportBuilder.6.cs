@@ -727,7 +727,7 @@ public sealed partial class ReportBuilder
                         ApplyNumericOperation(lines, StringTable.GetString(-490504518), detailSection, results[index].GetExtraQuantity(), true);
                         ApplyNumericOperation(lines, StringTable.GetString(-490504498), detailSection, results[index].GetQuantity(), true);
 
-                        ApplyNumericOperation(lines, StringTable.GetString(-490505943), detailSection, results[index].GetQuantity(), true);
+                        ApplyNumericOperation(lines, StringTable.GetString(-490505943), detailSection, results[index].GetQuantity() + results[index].GetExtraQuantity(), true);
                         ApplyNumericOperation(lines, StringTable.GetString(-490505923), detailSection, results[index].GetExtraQuantity(), true);
                         ApplyNumericOperation(lines, StringTable.GetString(-490505919), detailSection, results[index].GetQuantity(), true);
 

@@ -446,7 +446,7 @@ public sealed partial class ReportBuilder {
 						}
 						ApplyNumericOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-2-1"), amountOperation,
 							evaluationQuery.FieldGetDouble("resultado_economico"), false);
-						ApplyNumericOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "·P-2-2"), amountOperation,
+						ApplyNumericOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-2-2"), amountOperation,
 							evaluationQuery.FieldGetDouble("resultado_fisico"), false);
 						ApplyNumericOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-2-44"), amountOperation,
 							evaluationQuery.FieldGetDouble("avance_fisico_global"), false);

@@ -21,12 +21,14 @@ namespace App.RecordEditor {
         }
 
         /// <summary>
-        /// The date must be a date, and the end date, when there is one, a date not before it.
+        /// Each date is empty or a date, and when both are set the end date is not before the date.
         /// </summary>
         public bool clv(string name, TextBox date, TextBox rate, TextBox limit, TextBox endDate) {
             System.DateTime start = this.formatter.ParseDate(date.Text);
             System.DateTime end = this.formatter.ParseDate(endDate.Text);
-            return start.Year != 1 && (endDate.Text == string.Empty || (end.Year != 1 && end >= start));
+            bool hasStart = date.Text != string.Empty;
+            bool hasEnd = endDate.Text != string.Empty;
+            return (!hasStart || start.Year != 1) && (!hasEnd || end.Year != 1) && (!hasStart || !hasEnd || end >= start);
         }
     }
 
