@@ -587,7 +587,7 @@ public sealed partial class ReportBuilder
                 _qMov.FreeQuery();
             }
         }
-        Mouse.OverrideCursor = Cursors.Arrow;
+        Mouse.OverrideCursor = null;
         // Success is reported only when at least one entry was counted and no save failed. The
         // warning is shown when no entry was counted at all.
         if (_nImpressos > 0) { if (!_lancamentosEmLista) Dialogs.axu(myWindow, Localizer.clo(StringTable.ckg(-490494374)), string.Format(Localizer.clo(StringTable.ckg(-490534423)), _nImpressos, pasta), MessageKind.Informacao); }

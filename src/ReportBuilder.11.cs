@@ -799,7 +799,7 @@ public sealed partial class ReportBuilder
                 q.FreeQuery();
             }
         }
-        Mouse.OverrideCursor = Cursors.Arrow;
+        Mouse.OverrideCursor = null;
         // When no taxpayer had a header row, an error message is shown instead of the count.
         if (i > 0)
             Dialogs.ShowMessage(owner, Localizer.Get(StringTable.Get(-490494374)), string.Format(Localizer.Get(StringTable.Get(-490534423)), i.ToString(), folder), MessageKind.Information);

@@ -77,11 +77,6 @@ public sealed partial class ReportBuilder {
             // value, so a setting of 25 turns 2,000 into 500.
             ratePercent = numberFormatter.ToDouble(configReader.ReadSetting(StringTable.GetString(-490481489), null));
             parameters = new List<QueryParameter>();
-            // Default period is the whole calendar month. The last day comes from
-            // DateTime.DaysInMonth, so month 02 ends on the 28th, or on the 29th in a leap year.
-            // The three-month and period branches overwrite both dates later.
-            periodStart = new DateTime(numberFormatter.ToInt(year), numberFormatter.ToInt(month), 1);
-            periodEnd = new DateTime(numberFormatter.ToInt(year), numberFormatter.ToInt(month), DateTime.DaysInMonth(periodStart.Year, periodStart.Month));
             // Sender number and office code have separators removed once here; the same cleaned
             // values are reused for every client.
             senderNumber = StripSeparators(configReader.ReadString(StringTable.GetString(-490502808), null, null, null));
@@ -118,6 +113,12 @@ public sealed partial class ReportBuilder {
                     // and does not count toward savedCount. The query is still freed at 678.
                     client = connection.AddQuery(clientQueryName, parameters, true);
                     if (client.Status) {
+                        // Default period is the whole calendar month, set again for each client.
+                        // The last day comes from DateTime.DaysInMonth, so month 02 ends on the
+                        // 28th, or on the 29th in a leap year. The three-month and period branches
+                        // overwrite both dates later.
+                        periodStart = new DateTime(numberFormatter.ToInt(year), numberFormatter.ToInt(month), 1);
+                        periodEnd = new DateTime(numberFormatter.ToInt(year), numberFormatter.ToInt(month), DateTime.DaysInMonth(periodStart.Year, periodStart.Month));
                         clientNumber = client.FieldGet(StringTable.GetString(-490498554));
                         // A client number equal to this table string is treated as having no
                         // number and written as empty text.
@@ -845,8 +846,8 @@ public sealed partial class ReportBuilder {
                             periodQuery.FreeQuery();
                         }
                         // Header rows are filled after the branch, so the period dates reflect the
-                        // branch taken. In the monthly branch they are still the calendar-month
-                        // dates from 64 and 65.
+                        // branch taken. In the monthly branch they are still this client's
+                        // calendar-month dates.
                         writer.AddNode(senderNode, new ReportRow(StringTable.GetString(-490521094), client.FieldGet(StringTable.GetString(-490494097)), null));
                         writer.AddNode(senderNode, new ReportRow(StringTable.GetString(-490521100), senderNumber, null));
                         writer.AddNode(senderNode, new ReportRow(StringTable.GetString(-490529227), clientNumber, null));

@@ -477,12 +477,12 @@ public sealed partial class ReportBuilder {
                                                  lineFormat, totalsQuery, adjusted);
                     if (success) {
                         // Commit comes before ExportReportFile because the export queries run
-                        // without the transaction.
-                        this.connection.Commit(transaction);
-                        ExportReportFile(window, outputFolder, year, month,
-                                         StringTable.GetString(-490536879),
-                                         StringTable.GetString(-490534982),
-                                         StringTable.GetString(-490534986));
+                        // without the transaction. A commit that fails writes no file.
+                        if (this.connection.Commit(transaction))
+                            ExportReportFile(window, outputFolder, year, month,
+                                             StringTable.GetString(-490536879),
+                                             StringTable.GetString(-490534982),
+                                             StringTable.GetString(-490534986));
                     } else {
                         this.connection.Rollback(transaction);
                     }
@@ -712,7 +712,7 @@ public sealed partial class ReportBuilder {
                      ex.Message, MessageKind.Error);
         }
         // Runs after the catch, so the wait cursor is reset even when the export fails.
-        Mouse.OverrideCursor = Cursors.Arrow;
+        Mouse.OverrideCursor = null;
         return true;
     }
 }

@@ -465,8 +465,9 @@ public sealed partial class ReportBuilder
             {
                 prefix = label.Substring(0, prefixes[q].Length <= upper.Length ? prefixes[q].Length : upper.Length);
                 // Skips the prefix plus one character after it. If a 3-character prefix matches,
-                // start is 4, and the code runs from index 4 up to the next space.
-                start = (prefixes[q].Length <= upper.Length ? prefixes[q].Length : upper.Length) + 1;
+                // start is 4, and the code runs from index 4 up to the next space. A label that is
+                // only the prefix gives an empty code.
+                start = Math.Min((prefixes[q].Length <= upper.Length ? prefixes[q].Length : upper.Length) + 1, label.Length);
                 break;
             }
         }
@@ -602,9 +603,8 @@ public sealed partial class ReportBuilder
         {
             string path = configReader.GetValue(StringTable.GetString(-490507976), null, null, null);
             // With UseShellExecute false, FileName must point to an executable file. arguments
-            // goes through String.Format with no values, so literal braces must be doubled or a
-            // FormatException is thrown and shown below.
-            new Process() { StartInfo = { UseShellExecute = false, WorkingDirectory = path, FileName = Path.Combine(path, StringTable.GetString(-490507977)), Arguments = String.Format(arguments), CreateNoWindow = false, WindowStyle = ProcessWindowStyle.Maximized } }.Start();
+            // is passed as given.
+            new Process() { StartInfo = { UseShellExecute = false, WorkingDirectory = path, FileName = Path.Combine(path, StringTable.GetString(-490507977)), Arguments = arguments, CreateNoWindow = false, WindowStyle = ProcessWindowStyle.Maximized } }.Start();
         }
         catch (Exception ex)
         {

@@ -168,9 +168,8 @@ public sealed partial class ReportBuilder
         ApplyOperation(lines, StringTable.GetString(-490521388), section,
             record.FieldGet(StringTable.GetString(-490507561)) == StringTable.GetString(-490494205) ? StringTable.GetString(-490525323) : string.Empty);
 
-        // Indexing [0] needs this field to hold at least one character. An empty string throws
-        // IndexOutOfRangeException.
-        if (record.FieldGet(StringTable.GetString(-490507561))[0] == 'I')
+        // An empty field does not start with 'I'.
+        if (record.FieldGet(StringTable.GetString(-490507561)).StartsWith('I'))
         {
             // Only when the field starts with 'I', the value already written at the earlier target
             // is copied to a second target.

@@ -267,19 +267,19 @@ public sealed partial class ReportBuilder {
 							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-3"), operation,
 								detailQuery.FieldGet("objetivo_actividad").Trim());
 							// Codes by the first character of c_ip_evalua: K gives S, E gives C, F
-							// gives O, 4 gives P and 5 gives G. Any other character except N
-							// writes an empty value, and N writes nothing.
-							if ( detailQuery.FieldGet("c_ip_evalua")[0] == 'K' ) {
+							// gives O, 4 gives P and 5 gives G. Any other character except N, or
+							// none, writes an empty value, and N writes nothing.
+							if ( detailQuery.FieldGet("c_ip_evalua").StartsWith('K') ) {
 								ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-4"), operation, "S");
-							} else if ( detailQuery.FieldGet("c_ip_evalua")[0] == 'E' ) {
+							} else if ( detailQuery.FieldGet("c_ip_evalua").StartsWith('E') ) {
 								ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-4"), operation, "C");
-							} else if ( detailQuery.FieldGet("c_ip_evalua")[0] == 'F' ) {
+							} else if ( detailQuery.FieldGet("c_ip_evalua").StartsWith('F') ) {
 								ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-4"), operation, "O");
-							} else if ( detailQuery.FieldGet("c_ip_evalua")[0] != 'N' ) {
-								if ( detailQuery.FieldGet("c_ip_evalua")[0] == '4' ) {
+							} else if ( !detailQuery.FieldGet("c_ip_evalua").StartsWith('N') ) {
+								if ( detailQuery.FieldGet("c_ip_evalua").StartsWith('4') ) {
 									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-4"), operation,
 										"P");
-								} else if ( detailQuery.FieldGet("c_ip_evalua")[0] == '5' ) {
+								} else if ( detailQuery.FieldGet("c_ip_evalua").StartsWith('5') ) {
 									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-4"), operation,
 										"G");
 								} else {
@@ -391,7 +391,7 @@ public sealed partial class ReportBuilder {
 			// Runs after both result loops, so each check sees what the P6202 and P6201 loops both
 			// wrote.
 			ClearIfZero(lines, "P-8-6");
-			ClearIfZero(lines, "P-7-4");
+			ClearIfZero(lines, "·P-7-4");
 			ClearIfZero(lines, "P-7-1");
 			ClearIfZero(lines, "·P-7-3");
 			if ( !skipPercentages ) {

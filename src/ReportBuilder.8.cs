@@ -62,9 +62,8 @@ public sealed partial class ReportBuilder
                         // title uses an empty suffix.
                         string title = string.Format(format, numberFormatter.amr(counter, 4), string.Empty);
                         FillDetails(title, lines, items[index], firstColumn, secondColumn, numberFormatter.amq(counter, 0));
-                        // Indexing [0] requires this field to be non-empty for every item that
-                        // reaches this point.
-                        if (items[index].FieldGet(StringTable.GetString(-490511141))[0] == 'I' || items[index].FieldGet(StringTable.GetString(-490526168)) == StringTable.GetString(-490503138) || items[index].FieldGet(StringTable.GetString(-490526168)) == StringTable.GetString(-490493323) || items[index].FieldGet(StringTable.GetString(-490526168)) == StringTable.GetString(-490493299))
+                        // An empty field does not start with 'I'.
+                        if (items[index].FieldGet(StringTable.GetString(-490511141)).StartsWith('I') || items[index].FieldGet(StringTable.GetString(-490526168)) == StringTable.GetString(-490503138) || items[index].FieldGet(StringTable.GetString(-490526168)) == StringTable.GetString(-490493323) || items[index].FieldGet(StringTable.GetString(-490526168)) == StringTable.GetString(-490493299))
                         {
                             ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490511127)), mode, StringTable.GetString(-490525323));
                         }

@@ -228,8 +228,10 @@ public sealed partial class ReportBuilder
 		}
 		catch (Exception ex)
 		{
-			// Any exception in the export is shown to the user and not rethrown.
+			// Any exception in the export is shown to the user and not rethrown, and the export
+			// reports failure.
 			Dialogs.Show(owner, messages.Translate(StringTable.GetString(-490494365)), ex.Message, MessageKind.Alert);
+			success = false;
 		}
 
 		return success;
@@ -360,7 +362,7 @@ public sealed partial class ReportBuilder
 						// number padded to 0003.
 						count++;
 						DateTime issueDate = query.FieldGetDate(StringTable.GetString(-490496436));
-						while (query.Status && count <= 20)
+						while (query.Status)
 						{
 							rowCount++;
 							query.Skip();

@@ -51,6 +51,9 @@ namespace App.Tests
 			arguments = new object[] { "Plain words here", null, null, null };
 			Call("SplitLabel", arguments);
 			Assert.Equal(new object[] { string.Empty, "Plain", "words here" }, new[] { arguments[1], arguments[2], arguments[3] });
+			arguments = new object[] { StringTable.GetString(-490506975), null, null, null };
+			Call("SplitLabel", arguments);
+			Assert.Equal(new object[] { StringTable.GetString(-490506975), string.Empty, string.Empty }, new[] { arguments[1], arguments[2], arguments[3] });
 		}
 
 		[Fact]

@@ -270,9 +270,10 @@ namespace App.RecordEditor {
             else {
                 this.connection.Rollback(by);
             }
-            // Reached after both commit and rollback, so the save query is freed on every path.
+            // Reached after both commit and rollback, so the save query is freed on every path. A
+            // commit that fails is rolled back as the transaction is released, and the save fails.
             @as.FreeQuery();
-            return g >= 0;
+            return g >= 0 && this.saved;
         }
 
         private bool RefreshLookups() {
