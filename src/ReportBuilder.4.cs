@@ -478,11 +478,12 @@ public sealed partial class ReportBuilder {
                     if (success) {
                         // Commit comes before ExportReportFile because the export queries run
                         // without the transaction. A commit that fails writes no file.
-                        if (this.connection.Commit(transaction))
+                        if (this.connection.Commit(transaction)) {
                             ExportReportFile(window, outputFolder, year, month,
                                              StringTable.GetString(-490536879),
                                              StringTable.GetString(-490534982),
                                              StringTable.GetString(-490534986));
+                        }
                     } else {
                         this.connection.Rollback(transaction);
                     }
