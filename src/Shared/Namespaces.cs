@@ -4,7 +4,7 @@ global using QueryField = QueryParameter;
 global using RecordStore = Shared.LookupKey;
 global using ValueFormatter = Shared.NumberFormatter;
 
-// Imported by ReportBuilder.3.cs; nothing is taken from them.
+// Imported by ReportBuilder.ClientReports.cs; nothing is taken from them.
 namespace Shared.Data { }
 
 namespace Shared.Other { }
