@@ -85,17 +85,17 @@ public sealed partial class ReportBuilder
                     writer = new ReportWriter();
                     writer.SetRoot(StringTable.Get(-490523914));
                     writer.AddDeclaration(StringTable.Get(-490521309));
-                    var root = writer.Add(null, new ReportRow(StringTable.Get(-490521233), (string)null));
-                    var body = writer.Add(root, new ReportRow(StringTable.Get(-490521229), (string)null));
-                    var header = writer.Add(body, new ReportRow(StringTable.Get(-490521211), (string)null));
+                    var root = writer.Add(null, new ReportRow(StringTable.Get(-490521233), null));
+                    var body = writer.Add(root, new ReportRow(StringTable.Get(-490521229), null));
+                    var header = writer.Add(body, new ReportRow(StringTable.Get(-490521211), null));
                     writer.Add(header, new ReportRow(StringTable.Get(-490521183), formCode, null));
                     writer.Add(header, new ReportRow(StringTable.Get(-490521140), StringTable.Get(-490521132), null));
-                    var nameNode = writer.Add(header, new ReportRow(StringTable.Get(-490521106), (string)null));
+                    var nameNode = writer.Add(header, new ReportRow(StringTable.Get(-490521106), null));
                     writer.Add(nameNode, new ReportRow(StringTable.Get(-490521094), q.FieldGet(StringTable.Get(-490494097)).Trim(), null));
                     writer.Add(nameNode, new ReportRow(StringTable.Get(-490529227), StripSeparators(q.FieldGet(StringTable.Get(-490498554))), null));
                     writer.Add(header, new ReportRow(StringTable.Get(-490512994), q.FieldGet(StringTable.Get(-490494097)).Trim(), null));
                     // lp is the parent of every row added through AddField.
-                    lp = writer.Add(body, new ReportRow(StringTable.Get(-490521598), (string)null));
+                    lp = writer.Add(body, new ReportRow(StringTable.Get(-490521598), null));
 
                     // Exactly one of three groups is written. Within a group, fields are added
                     // only when their trimmed value is not empty.

@@ -61,7 +61,7 @@ public sealed partial class ReportBuilder
                 // width 4. Its value is the same number formatted with no decimals, so page 2 gets
                 // FormatNumber(2.0, 0).
                 var def = string.Format(StringTable.GetString(-490507660), numberFormatter.PadNumber(needColumns, 4));
-                ApplyOperation(lines, def, section, numberFormatter.FormatNumber((double)needColumns, 0));
+                ApplyOperation(lines, def, section, numberFormatter.FormatNumber(needColumns, 0));
                 if (s.Status && needColumns <= iMaxi)
                 {
                     // i picks the slot on the page. Slot numbers are i + 50, so i = 0, 1, 2 gives

@@ -51,7 +51,6 @@ public sealed partial class ReportBuilder
             counts = new int[9];
             int[] categoryKeys = new int[] { -490533143, -490533150, -490533125, -490533132, -490534643, -490534650, -490534625, -490534616, -490534623 };
             int[] suffixKeys = new int[] { -490534545, -490534535, -490534541, -490534515, -490534521, -490534508, -490534495, -490534469, -490534475 };
-            new ReportWriter();
             query = connection.AddQuery(String.Format(selectSql, key), new System.Collections.Generic.List<QueryParameter>(), true);
             while (query.Status)
             {
