@@ -36,7 +36,7 @@ public sealed partial class ReportBuilder {
 			if ( itemCodes[index] != string.Empty ) {
 				position = FindKeyIndex(results, string.Format(keyFormat, evaluationId, iacjId, iippId, itemIds[index], "P6303"));
 				if ( position >= 0 ) {
-					sum += results[position].nek();
+					sum += results[position].GetDouble();
 				}
 			}
 		}
@@ -48,16 +48,16 @@ public sealed partial class ReportBuilder {
 		for ( index = 0; index < 4; index++ ) {
 			if ( itemCodes[index] != string.Empty ) {
 				position = FindKeyIndex(results, string.Format(keyFormat, evaluationId, iacjId, iippId, itemIds[index], "P6304"));
-				if ( position >= 0 && results[position].nek() > 0 ) {
-					ApplyNumericOperation(lines, "·P-5-575", operation, results[position].nek(), false);
+				if ( position >= 0 && results[position].GetDouble() > 0 ) {
+					ApplyNumericOperation(lines, "·P-5-575", operation, results[position].GetDouble(), false);
 				}
 			}
 		}
 		for ( index = 0; index < 4; index++ ) {
 			if ( itemCodes[index] != string.Empty ) {
 				position = FindKeyIndex(results, string.Format(keyFormat, evaluationId, iacjId, iippId, itemIds[index], "P6305"));
-				if ( position >= 0 && results[position].nek() > 0 ) {
-					ApplyNumericOperation(lines, "·P-5-576", operation, results[position].nek(), false);
+				if ( position >= 0 && results[position].GetDouble() > 0 ) {
+					ApplyNumericOperation(lines, "·P-5-576", operation, results[position].GetDouble(), false);
 				}
 			}
 		}
@@ -68,7 +68,7 @@ public sealed partial class ReportBuilder {
 				position = FindKeyIndex(results, string.Format(keyFormat, evaluationId, iacjId, iippId, itemIds[index], "P6302"));
 				if ( position >= 0 ) {
 					hasEntries = true;
-					ApplyNumericOperation(lines, "·P-5-577", operation, results[position].nek(), false);
+					ApplyNumericOperation(lines, "·P-5-577", operation, results[position].GetDouble(), false);
 				}
 			}
 		}
@@ -76,7 +76,7 @@ public sealed partial class ReportBuilder {
 			if ( itemCodes[index] != string.Empty ) {
 				position = FindKeyIndex(results, string.Format(keyFormat, evaluationId, iacjId, iippId, itemIds[index], "P6301"));
 				if ( position >= 0 ) {
-					ApplyNumericOperation(lines, "·P-5-581", operation, results[position].nek(), false);
+					ApplyNumericOperation(lines, "·P-5-581", operation, results[position].GetDouble(), false);
 				} else if ( openingBalance > 0 | hasEntries ) {
 					ApplyNumericOperation(lines, "·P-5-581", operation, 0, true);
 				}
@@ -89,7 +89,7 @@ public sealed partial class ReportBuilder {
 			if ( itemCodes[index] != string.Empty ) {
 				position = FindKeyIndex(results, string.Format(keyFormat, evaluationId, iacjId, iippId, itemIds[index], "P6103"));
 				if ( position >= 0 ) {
-					sum += results[position].nek();
+					sum += results[position].GetDouble();
 				}
 			}
 		}
@@ -97,7 +97,7 @@ public sealed partial class ReportBuilder {
 			if ( itemCodes[index] != string.Empty ) {
 				position = FindKeyIndex(results, string.Format(keyFormat, evaluationId, iacjId, iippId, itemIds[index], "P6106"));
 				if ( position >= 0 ) {
-					sum += results[position].nek();
+					sum += results[position].GetDouble();
 				}
 			}
 		}
@@ -114,16 +114,16 @@ public sealed partial class ReportBuilder {
 		for ( index = 0; index < 4; index++ ) {
 			if ( itemCodes[index] != string.Empty ) {
 				position = FindKeyIndex(results, string.Format(keyFormat, evaluationId, iacjId, iippId, itemIds[index], "P6304"));
-				if ( position >= 0 && results[position].nek() > 0 ) {
+				if ( position >= 0 && results[position].GetDouble() > 0 ) {
 					QueryParameter domainParameter = new QueryParameter();
-					domainParameter.qd("id_pd_dominio_tb");
-					domainParameter.qe(evaluationId);
+					domainParameter.SetName("id_pd_dominio_tb");
+					domainParameter.SetValue(evaluationId);
 					domainQuery = connection.AddQuery(domainSql, new List<QueryParameter> { domainParameter }, true, config);
 					if ( domainQuery.Status ) {
 						ApplyOperation(lines, "·P-5-573", operation, StripSeparators(domainQuery.FieldGet("L_DOMINIO").Trim()));
 						ApplyOperation(lines, "·P-5-572", operation, domainQuery.FieldGet("R_DOMINIO").Trim());
 						if ( record.FieldGetDate("fecha").Year != 1 ) {
-							ApplyOperation(lines, "·P-6-18", operation, numberFormatter.amv(record.FieldGetDate("fecha")));
+							ApplyOperation(lines, "·P-6-18", operation, numberFormatter.FormatValue(record.FieldGetDate("fecha")));
 						}
 					}
 					domainQuery.FreeQuery();
@@ -163,54 +163,54 @@ public sealed partial class ReportBuilder {
 				&& cutoffDate >= record.FieldGetDate("fecha") ) {
 
 				itemNumber++;
-				ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), "P-6-20"), operation, numberFormatter.amq(itemNumber, 0));
-				ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), "P-6-19"), operation, firstHeader);
-				ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), "P-6-18"), operation, secondHeader);
-				ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), "P-6-17"), operation, record.FieldGet("entidad"));
-				ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), "P-6-16"), operation, string.Empty);
+				ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), "P-6-20"), operation, numberFormatter.FormatNumber(itemNumber, 0));
+				ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), "P-6-19"), operation, firstHeader);
+				ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), "P-6-18"), operation, secondHeader);
+				ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), "P-6-17"), operation, record.FieldGet("entidad"));
+				ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), "P-6-16"), operation, string.Empty);
 				string firstPart = string.Empty;
 				string secondPart = string.Empty;
 				string thirdPart = string.Empty;
 				SplitLabel(record.FieldGet("ciudad").Trim(), ref firstPart, ref secondPart, ref thirdPart);
-				ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), "P-6-14"), operation, firstPart);
-				ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), "P-6-13"), operation, secondPart);
-				ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), "P-6-15"), operation, thirdPart);
+				ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), "P-6-14"), operation, firstPart);
+				ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), "P-6-13"), operation, secondPart);
+				ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), "P-6-15"), operation, thirdPart);
 				// Exact comparisons on the stored value: 100 gives "C", 0 gives an empty value,
 				// and anything else gives "S" plus the domain lines for the item.
 				if ( itemQueries[index].FieldGetDouble("c_ip_culminado_pd") == 100 ) {
-					ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), "P-6-12"), operation, "C");
+					ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), "P-6-12"), operation, "C");
 				} else if ( itemQueries[index].FieldGetDouble("c_ip_culminado_pd") == 0 ) {
-					ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), "P-6-12"), operation, string.Empty);
+					ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), "P-6-12"), operation, string.Empty);
 				} else {
-					ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), "P-6-12"), operation, "S");
+					ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), "P-6-12"), operation, "S");
 					QueryParameter domainParameter = new QueryParameter();
-					domainParameter.qd("id_pd_dominio_tb");
-					domainParameter.qe(evaluationId);
+					domainParameter.SetName("id_pd_dominio_tb");
+					domainParameter.SetValue(evaluationId);
 					domainQuery = connection.AddQuery(domainSql, new List<QueryParameter> { domainParameter }, true, config);
 					if ( domainQuery.Status ) {
-						ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), "P-6-11"), operation,
+						ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), "P-6-11"), operation,
 							domainQuery.FieldGet("L_DOMINIO").Trim());
-						ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), "P-6-10"), operation,
+						ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), "P-6-10"), operation,
 							domainQuery.FieldGet("R_DOMINIO").Trim());
 					}
 					domainQuery.FreeQuery();
 				}
 				parameters.Clear();
 				QueryParameter evaluationParameter = new QueryParameter();
-				evaluationParameter.qd("id_pd_evaluacion_tb");
-				evaluationParameter.qe(evaluationId);
+				evaluationParameter.SetName("id_pd_evaluacion_tb");
+				evaluationParameter.SetValue(evaluationId);
 				parameters.Add(evaluationParameter);
 				QueryParameter iacjParameter = new QueryParameter();
-				iacjParameter.qd("id_pd_iacj_tb");
-				iacjParameter.qe(iacjId);
+				iacjParameter.SetName("id_pd_iacj_tb");
+				iacjParameter.SetValue(iacjId);
 				parameters.Add(iacjParameter);
 				QueryParameter iippParameter = new QueryParameter();
-				iippParameter.qd("id_pd_iipp_tb");
-				iippParameter.qe(iippId);
+				iippParameter.SetName("id_pd_iipp_tb");
+				iippParameter.SetValue(iippId);
 				parameters.Add(iippParameter);
 				QueryParameter itemParameter = new QueryParameter();
-				itemParameter.qd("id_pd_iacj_item_tb");
-				itemParameter.qe(itemIds[index]);
+				itemParameter.SetName("id_pd_iacj_item_tb");
+				itemParameter.SetValue(itemIds[index]);
 				parameters.Add(itemParameter);
 				detailQuery = connection.AddQuery(detailSql, parameters, true, config);
 				if ( detailQuery.Status ) {
@@ -232,58 +232,58 @@ public sealed partial class ReportBuilder {
 							if ( record.FieldGetDate("fecha").Year != 1 ) {
 								if ( position >= 0 ) {
 									if ( detailQuery.FieldGet("c_ip_evalua") == "A1" ) {
-										ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-1"),
+										ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-1"),
 											operation, "S");
 									} else if ( record.FieldGet("solucion") == "A"
 										&& cutoffDate >= record.FieldGetDate("fecha") ) {
-										ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-1"),
+										ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-1"),
 											operation, "O");
 									} else if ( record.FieldGet("solucion") != "A"
 										&& cutoffDate >= record.FieldGetDate("fecha") ) {
-										ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-1"),
+										ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-1"),
 											operation, "C");
 									}
 								} else if ( record.FieldGet("solucion") == "A"
 									&& cutoffDate >= record.FieldGetDate("fecha") ) {
-									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-1"),
+									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-1"),
 										operation, "S");
 								}
 							} else if ( position >= 0 ) {
 								if ( detailQuery.FieldGet("c_ip_evalua") == "A1" ) {
-									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-1"), operation,
+									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-1"), operation,
 										"S");
 								} else if ( record.FieldGet("solucion") == "A" ) {
-									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-1"), operation,
+									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-1"), operation,
 										"O");
 								} else if ( record.FieldGet("solucion") != "A" ) {
-									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-1"), operation,
+									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-1"), operation,
 										"C");
 								}
 							} else {
-								ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-1"), operation, "S");
+								ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-1"), operation, "S");
 							}
-							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-2"), operation,
+							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-2"), operation,
 								detailQuery.FieldGet("objeto_proyecto").Trim());
-							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-3"), operation,
+							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-3"), operation,
 								detailQuery.FieldGet("objetivo_actividad").Trim());
 							// Codes by the first character of c_ip_evalua: K gives S, E gives C, F
 							// gives O, 4 gives P and 5 gives G. Any other character except N, or
 							// none, writes an empty value, and N writes nothing.
 							if ( detailQuery.FieldGet("c_ip_evalua").StartsWith('K') ) {
-								ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-4"), operation, "S");
+								ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-4"), operation, "S");
 							} else if ( detailQuery.FieldGet("c_ip_evalua").StartsWith('E') ) {
-								ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-4"), operation, "C");
+								ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-4"), operation, "C");
 							} else if ( detailQuery.FieldGet("c_ip_evalua").StartsWith('F') ) {
-								ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-4"), operation, "O");
+								ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-4"), operation, "O");
 							} else if ( !detailQuery.FieldGet("c_ip_evalua").StartsWith('N') ) {
 								if ( detailQuery.FieldGet("c_ip_evalua").StartsWith('4') ) {
-									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-4"), operation,
+									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-4"), operation,
 										"P");
 								} else if ( detailQuery.FieldGet("c_ip_evalua").StartsWith('5') ) {
-									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-4"), operation,
+									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-4"), operation,
 										"G");
 								} else {
-									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-4"), operation,
+									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-4"), operation,
 										string.Empty);
 								}
 							}
@@ -291,27 +291,27 @@ public sealed partial class ReportBuilder {
 							// other status leaves P-6-7 unwritten.
 							if ( detailQuery.FieldGet("c_ip_evalua") != "A1" ) {
 								if ( detailQuery.FieldGet("c_ip_estatus").Trim() == "P" ) {
-									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-7"), operation,
+									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-7"), operation,
 										"01");
 								} else if ( detailQuery.FieldGet("c_ip_estatus").Trim() == "G" ) {
-									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-7"), operation,
+									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-7"), operation,
 										"02");
 								} else if ( detailQuery.FieldGet("c_ip_estatus").Trim() == "E" ) {
-									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-7"), operation,
+									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-7"), operation,
 										"03");
 								} else if ( detailQuery.FieldGet("c_ip_estatus").Trim() == "R" ) {
-									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-7"), operation,
+									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-7"), operation,
 										"04");
 								}
 							}
 							// Only A1 rows carry the evaluation description, plus the evaluation
 							// date when one is stored.
 							if ( detailQuery.FieldGet("c_ip_evalua") == "A1" ) {
-								ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-12"), operation,
+								ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-12"), operation,
 									detailQuery.FieldGet("c_ip_evalua_des").Trim());
 								if ( detailQuery.FieldGetDate("fe_ip_evalua").Year != 1 ) {
-									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(itemNumber, 4), numberFormatter.amr(row, 4), "P-6-8"), operation,
-										numberFormatter.amv(detailQuery.FieldGetDate("fe_ip_evalua")));
+									ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(itemNumber, 4), numberFormatter.PadNumber(row, 4), "P-6-8"), operation,
+										numberFormatter.FormatValue(detailQuery.FieldGetDate("fe_ip_evalua")));
 								}
 							}
 							row++;
@@ -366,12 +366,12 @@ public sealed partial class ReportBuilder {
 				if ( itemCodes[index] != string.Empty ) {
 					position = FindKeyIndex(results, string.Format(keyFormat, evaluationId, iacjId, iippId, itemIds[index], "P6202"));
 					if ( position >= 0 ) {
-						ApplyNumericOperation(lines, "P-8-5", amountOperation, results[position].nek(), false);
-						ApplyNumericOperation(lines, "P-8-6", amountOperation, results[position].nek(), false);
-						ApplyNumericOperation(lines, "P-8-14", amountOperation, results[position].nek() * factor, false);
-						ApplyNumericOperation(lines, "P-7-1", amountOperation, results[position].nek() * factor, false);
-						ApplyNumericOperation(lines, "P-7-5", amountOperation, results[position].nek() * factor, false);
-						ApplyNumericOperation(lines, "·P-7-3", amountOperation, results[position].nek() * factor, false);
+						ApplyNumericOperation(lines, "P-8-5", amountOperation, results[position].GetDouble(), false);
+						ApplyNumericOperation(lines, "P-8-6", amountOperation, results[position].GetDouble(), false);
+						ApplyNumericOperation(lines, "P-8-14", amountOperation, results[position].GetDouble() * factor, false);
+						ApplyNumericOperation(lines, "P-7-1", amountOperation, results[position].GetDouble() * factor, false);
+						ApplyNumericOperation(lines, "P-7-5", amountOperation, results[position].GetDouble() * factor, false);
+						ApplyNumericOperation(lines, "·P-7-3", amountOperation, results[position].GetDouble() * factor, false);
 					}
 				}
 			}
@@ -379,12 +379,12 @@ public sealed partial class ReportBuilder {
 				if ( itemCodes[index] != string.Empty ) {
 					position = FindKeyIndex(results, string.Format(keyFormat, evaluationId, iacjId, iippId, itemIds[index], "P6201"));
 					if ( position >= 0 ) {
-						ApplyNumericOperation(lines, "·P-7-2", amountOperation, results[position].nek(), false);
-						ApplyNumericOperation(lines, "P-8-6", amountOperation, results[position].nek(), false);
-						ApplyNumericOperation(lines, "·P-7-5", amountOperation, results[position].nek() * factor, false);
-						ApplyNumericOperation(lines, "P-7-1", amountOperation, results[position].nek() * factor, false);
-						ApplyNumericOperation(lines, "·P-7-4", amountOperation, results[position].nek() * factor, false);
-						ApplyNumericOperation(lines, "·P-7-3", amountOperation, results[position].nek() * factor, false);
+						ApplyNumericOperation(lines, "·P-7-2", amountOperation, results[position].GetDouble(), false);
+						ApplyNumericOperation(lines, "P-8-6", amountOperation, results[position].GetDouble(), false);
+						ApplyNumericOperation(lines, "·P-7-5", amountOperation, results[position].GetDouble() * factor, false);
+						ApplyNumericOperation(lines, "P-7-1", amountOperation, results[position].GetDouble() * factor, false);
+						ApplyNumericOperation(lines, "·P-7-4", amountOperation, results[position].GetDouble() * factor, false);
+						ApplyNumericOperation(lines, "·P-7-3", amountOperation, results[position].GetDouble() * factor, false);
 					}
 				}
 			}
@@ -399,19 +399,19 @@ public sealed partial class ReportBuilder {
 					// Percentages skip empty codes, "SLD", "009" and items whose c_ip_comparable
 					// converts to a nonzero number.
 					if ( itemCodes[index] != string.Empty && itemCodes[index] != "SLD" && itemCodes[index] != "009"
-						&& numberFormatter.nbc(itemQueries[index].FieldGet("c_ip_comparable")) == 0 ) {
+						&& numberFormatter.ParseInt(itemQueries[index].FieldGet("c_ip_comparable")) == 0 ) {
 
 						position = FindKeyIndex(results, string.Format(keyFormat, evaluationId, iacjId, iippId, itemIds[index], "P6203"));
 						if ( position >= 0 ) {
 							// Share of the total as a percentage. For example, 25 against a total
 							// of 200 gives 12.5.
-							ApplyNumericOperation(lines, "·P-5-298", amountOperation, results[position].nek() * 100 / total, true);
-							ApplyNumericOperation(lines, "·P-5-293", amountOperation, results[position].nek(), true);
+							ApplyNumericOperation(lines, "·P-5-298", amountOperation, results[position].GetDouble() * 100 / total, true);
+							ApplyNumericOperation(lines, "·P-5-293", amountOperation, results[position].GetDouble(), true);
 							// Items whose cant_pi converts to 46 also fill P-5-297 and P-5-294
 							// with the same values.
-							if ( numberFormatter.nbc(itemQueries[index].FieldGet("cant_pi")) == 46 ) {
-								ApplyNumericOperation(lines, "·P-5-297", amountOperation, results[position].nek() * 100 / total, true);
-								ApplyNumericOperation(lines, "·P-5-294", amountOperation, results[position].nek(), true);
+							if ( numberFormatter.ParseInt(itemQueries[index].FieldGet("cant_pi")) == 46 ) {
+								ApplyNumericOperation(lines, "·P-5-297", amountOperation, results[position].GetDouble() * 100 / total, true);
+								ApplyNumericOperation(lines, "·P-5-294", amountOperation, results[position].GetDouble(), true);
 							}
 						}
 					}
@@ -424,66 +424,66 @@ public sealed partial class ReportBuilder {
 					keyPattern = "·{0}-{1}";
 					parameters.Clear();
 					QueryParameter evaluationParameter = new QueryParameter();
-					evaluationParameter.qd("id_pd_evaluacion_tb");
-					evaluationParameter.qe(evaluationId);
+					evaluationParameter.SetName("id_pd_evaluacion_tb");
+					evaluationParameter.SetValue(evaluationId);
 					parameters.Add(evaluationParameter);
 					QueryParameter iacjParameter = new QueryParameter();
-					iacjParameter.qd("id_pd_iacj_tb");
-					iacjParameter.qe(iacjId);
+					iacjParameter.SetName("id_pd_iacj_tb");
+					iacjParameter.SetValue(iacjId);
 					parameters.Add(iacjParameter);
 					QueryParameter iippParameter = new QueryParameter();
-					iippParameter.qd("id_pd_iipp_tb");
-					iippParameter.qe(iippId);
+					iippParameter.SetName("id_pd_iipp_tb");
+					iippParameter.SetValue(iippId);
 					parameters.Add(iippParameter);
 					QueryParameter itemParameter = new QueryParameter();
-					itemParameter.qd("id_pd_iacj_item_tb");
-					itemParameter.qe(itemIds[index]);
+					itemParameter.SetName("id_pd_iacj_item_tb");
+					itemParameter.SetValue(itemIds[index]);
 					parameters.Add(itemParameter);
 					evaluationQuery = connection.AddQuery(evaluationSql, parameters, true, config);
 					if ( evaluationQuery.Status ) {
 						if ( evaluationQuery.FieldGetDate("fecha_revision").Year != 1 ) {
-							ApplyOperation(lines, "·P-0-3", operation, numberFormatter.amv(evaluationQuery.FieldGetDate("fecha_revision")));
+							ApplyOperation(lines, "·P-0-3", operation, numberFormatter.FormatValue(evaluationQuery.FieldGetDate("fecha_revision")));
 						}
-						ApplyNumericOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-2-1"), amountOperation,
+						ApplyNumericOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(1, 4), "P-2-1"), amountOperation,
 							evaluationQuery.FieldGetDouble("resultado_economico"), false);
-						ApplyNumericOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-2-2"), amountOperation,
+						ApplyNumericOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(1, 4), "P-2-2"), amountOperation,
 							evaluationQuery.FieldGetDouble("resultado_fisico"), false);
-						ApplyNumericOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-2-44"), amountOperation,
+						ApplyNumericOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(1, 4), "P-2-44"), amountOperation,
 							evaluationQuery.FieldGetDouble("avance_fisico_global"), false);
 						ApplyNumericOperation(totals, "·P-2-45", amountOperation, evaluationQuery.FieldGetDouble("avance_fisico_global"), false);
 						// Uses the same four parameters as the evaluation query. Only its Status
 						// is read, and the values written come from evaluationQuery.
 						Shared.MyQuery reviewQuery = connection.AddQuery(reviewSql, parameters, true, config);
 						if ( reviewQuery.Status ) {
-							ApplyNumericOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-2-3"), amountOperation,
+							ApplyNumericOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(1, 4), "P-2-3"), amountOperation,
 								evaluationQuery.FieldGetDouble("resultado_fisico"), false);
-							ApplyNumericOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-2-4"), amountOperation,
+							ApplyNumericOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(1, 4), "P-2-4"), amountOperation,
 								evaluationQuery.FieldGetDouble("avance_fisico_global"), false);
 						}
 						reviewQuery.FreeQuery();
 						// Each remark line is written only when its field is not empty.
 						if ( evaluationQuery.FieldGet("c_problemacion") != string.Empty ) {
-							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-2-5"), operation,
+							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(1, 4), "P-2-5"), operation,
 								evaluationQuery.FieldGet("c_problemacion").Trim());
 						}
 						if ( evaluationQuery.FieldGet("c_asp_cualitativo1") != string.Empty ) {
-							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-5-3"), operation,
+							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(1, 4), "P-5-3"), operation,
 								evaluationQuery.FieldGet("c_asp_cualitativo1").Trim());
 						}
 						if ( evaluationQuery.FieldGet("c_medidas_preventivas") != string.Empty ) {
-							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-5-4"), operation,
+							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(1, 4), "P-5-4"), operation,
 								evaluationQuery.FieldGet("c_medidas_preventivas").Trim());
 						}
 						if ( evaluationQuery.FieldGet("c_analisis_aspecto_humano") != string.Empty ) {
-							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-5-6"), operation,
+							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(1, 4), "P-5-6"), operation,
 								evaluationQuery.FieldGet("c_analisis_aspecto_humano").Trim());
 						}
 						if ( evaluationQuery.FieldGet("c_observa_sup_fiscaliza") != string.Empty ) {
-							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-2-7"), operation,
+							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(1, 4), "P-2-7"), operation,
 								evaluationQuery.FieldGet("c_observa_sup_fiscaliza").Trim());
 						}
 						if ( evaluationQuery.FieldGet("c_asp_cualitativo") != string.Empty ) {
-							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.amr(1, 4), "P-2-6"), operation,
+							ApplyOperation(lines, string.Format(keyPattern, numberFormatter.PadNumber(1, 4), "P-2-6"), operation,
 								evaluationQuery.FieldGet("c_asp_cualitativo").Trim());
 						}
 					}

@@ -16,10 +16,10 @@ public sealed partial class ReportBuilder
     /// </summary>
     public bool GenerateReports(Window myWindow, ObservableCollection<SelectableItem> _anos, string _anoSel, string pasta)
     {
-        string _grupo = StringTable.ckg(-490524094);
-        string _tipo = StringTable.ckg(-490524067);
-        string _jornal = StringTable.ckg(-490516313);
-        string _tabela = StringTable.ckg(-490506399);
+        string _grupo = StringTable.GetString(-490524094);
+        string _tipo = StringTable.GetString(-490524067);
+        string _jornal = StringTable.GetString(-490516313);
+        string _tabela = StringTable.GetString(-490506399);
         // Counts entries whose client and movement queries both succeeded. It goes up before the
         // file is saved, so an entry whose save fails is still counted.
         int _nImpressos = 0;
@@ -28,26 +28,26 @@ public sealed partial class ReportBuilder
         bool _lancamentosEmLista = false;
         // Unlike the two percentages below, this value is not divided by 100. It multiplies
         // amounts exactly as read from configuration.
-        double _IVA = numberFormatter.nbd(configReader.njj(StringTable.ckg(-490535420), null));
-        string _queryEntidade = StringTable.ckg(-490516301);
-        string _queryMovimentos = StringTable.ckg(-490515643);
-        string _queryExistencia = StringTable.ckg(-490523998);
-        string _queryTotais = StringTable.ckg(-490515947);
+        double _IVA = numberFormatter.ParseDouble(configReader.ReadSetting(StringTable.GetString(-490535420), null));
+        string _queryEntidade = StringTable.GetString(-490516301);
+        string _queryMovimentos = StringTable.GetString(-490515643);
+        string _queryExistencia = StringTable.GetString(-490523998);
+        string _queryTotais = StringTable.GetString(-490515947);
         string nome = string.Empty, morada = string.Empty, localidade = string.Empty;
         // Stored as a fraction, so a configured 15 becomes 0.15.
-        double _adPercent = numberFormatter.nbd(configReader.njj(StringTable.ckg(-490513045), null)) / 100d;
+        double _adPercent = numberFormatter.ParseDouble(configReader.ReadSetting(StringTable.GetString(-490513045), null)) / 100d;
         // Two configured percentages are added after each is scaled. For example, 20 and 5 give
         // 0.20 + 0.05 = 0.25, which is passed to every WriteSummaryRows call.
-        double _IRSSobreTributo = numberFormatter.nbd(configReader.njj(StringTable.ckg(-490513028), null)) / 100d;
-        _IRSSobreTributo += numberFormatter.nbd(configReader.njj(StringTable.ckg(-490513011), null)) / 100d;
-        string _contabilidade = configReader.clv(StringTable.ckg(-490495574), null, null, null);
-        string _CIAdjunto = configReader.clv(StringTable.ckg(-490501578), null, null, null);
-        string _orderName = configReader.clv(StringTable.ckg(-490502469), null, null, null);
-        string _CIAdjuntoOrder = _orderName + StringTable.ckg(-490490327) + configReader.clv(StringTable.ckg(-490501563), null, null, null);
+        double _IRSSobreTributo = numberFormatter.ParseDouble(configReader.ReadSetting(StringTable.GetString(-490513028), null)) / 100d;
+        _IRSSobreTributo += numberFormatter.ParseDouble(configReader.ReadSetting(StringTable.GetString(-490513011), null)) / 100d;
+        string _contabilidade = configReader.ReadSetting(StringTable.GetString(-490495574), null, null, null);
+        string _CIAdjunto = configReader.ReadSetting(StringTable.GetString(-490501578), null, null, null);
+        string _orderName = configReader.ReadSetting(StringTable.GetString(-490502469), null, null, null);
+        string _CIAdjuntoOrder = _orderName + StringTable.GetString(-490490327) + configReader.ReadSetting(StringTable.GetString(-490501563), null, null, null);
         // One list is shared by several queries. It is cleared before each new parameter set, and
         // the IVA section later replaces its fifth entry by index.
         List<QueryParameter> _lcmp = new List<QueryParameter>();
-        string _mesesName = StripSeparators(configReader.clv(StringTable.ckg(-490502808), null, null, null));
+        string _mesesName = StripSeparators(configReader.ReadSetting(StringTable.GetString(-490502808), null, null, null));
         Mouse.OverrideCursor = Cursors.Wait;
         foreach (SelectableItem _ano in _anos)
         {
@@ -56,12 +56,12 @@ public sealed partial class ReportBuilder
                 // Clearing here keeps the previous entry's parameters out of this entry's query.
                 _lcmp.Clear();
                 QueryParameter _pEntidade = new QueryParameter();
-                _pEntidade.qd(StringTable.ckg(-490498431));
-                _pEntidade.qe(_ano.Id);
+                _pEntidade.SetName(StringTable.GetString(-490498431));
+                _pEntidade.SetValue(_ano.Id);
                 _lcmp.Add(_pEntidade);
                 QueryParameter _pAno = new QueryParameter();
-                _pAno.qd(StringTable.ckg(-490498401));
-                _pAno.qe(_anoSel);
+                _pAno.SetName(StringTable.GetString(-490498401));
+                _pAno.SetValue(_anoSel);
                 _lcmp.Add(_pAno);
                 // If either this query or the movement query fails, the entry is skipped with no
                 // file and no count.
@@ -70,8 +70,8 @@ public sealed partial class ReportBuilder
                 {
                     _lcmp.Clear();
                     QueryParameter _pMov = new QueryParameter();
-                    _pMov.qd(StringTable.ckg(-490498611));
-                    _pMov.qe(_ano.Id);
+                    _pMov.SetName(StringTable.GetString(-490498611));
+                    _pMov.SetValue(_ano.Id);
                     _lcmp.Add(_pMov);
                     MyQuery _qMov2 = connection.AddQuery(_queryMovimentos, _lcmp, true);
                     if (_qMov2.Status)
@@ -79,7 +79,7 @@ public sealed partial class ReportBuilder
                         // These rows are kept by reference so later amounts can be added into them
                         // after they are written. Null means that part was not written for this
                         // entry.
-                        ReportRow a = null, r1 = null, r2 = null, r3 = null, r4 = null, r5 = null;
+                        ReportRow _resto = null, r1 = null, r2 = null, r3 = null, r4 = null, r5 = null;
                         ReportRow jurosBruto = null, jurosIR = null, jurosPago = null;
                         ReportRow outrosBruto = null, outrosIR = null, outrosPago = null;
                         // Counted here, before any row is built or the file is saved.
@@ -88,58 +88,58 @@ public sealed partial class ReportBuilder
                         #region Estado do documento
                         // A new ReportWriter for each entry, so rows never carry over from one
                         // file to the next.
-                        ReportWriter j = new ReportWriter();
-                        j.bza(StringTable.ckg(-490523914));
-                        j.byz(StringTable.ckg(-490521309));
-                        List<ReportRow> _documento = j.byz(null, new ReportRow(StringTable.ckg(-490521233), null));
-                        List<ReportRow> _raiz = j.byz(_documento, new ReportRow(StringTable.ckg(-490521229), null));
-                        List<ReportRow> _cabecalho = j.byz(_raiz, new ReportRow(StringTable.ckg(-490521211), null));
-                        j.byz(_cabecalho, new ReportRow(StringTable.ckg(-490521183), _jornal, null));
-                        j.byz(_cabecalho, new ReportRow(StringTable.ckg(-490521140), StringTable.ckg(-490521132), null));
-                        List<ReportRow> _config = j.byz(_cabecalho, new ReportRow(StringTable.ckg(-490521106), null));
-                        j.byz(_config, new ReportRow(StringTable.ckg(-490521094), _contabilidade, null));
-                        j.byz(_config, new ReportRow(StringTable.ckg(-490521100), _mesesName, null));
-                        j.byz(_cabecalho, new ReportRow(StringTable.ckg(-490512994), _qMov.FieldGet(StringTable.ckg(-490494097)).Trim(), null));
-                        List<ReportRow> _dados = j.byz(_raiz, new ReportRow(StringTable.ckg(-490521598), null));
+                        ReportWriter writer = new ReportWriter();
+                        writer.Begin(StringTable.GetString(-490523914));
+                        writer.Write(StringTable.GetString(-490521309));
+                        List<ReportRow> _documento = writer.AddNode(null, new ReportRow(StringTable.GetString(-490521233), null));
+                        List<ReportRow> _raiz = writer.AddNode(_documento, new ReportRow(StringTable.GetString(-490521229), null));
+                        List<ReportRow> _cabecalho = writer.AddNode(_raiz, new ReportRow(StringTable.GetString(-490521211), null));
+                        writer.AddNode(_cabecalho, new ReportRow(StringTable.GetString(-490521183), _jornal, null));
+                        writer.AddNode(_cabecalho, new ReportRow(StringTable.GetString(-490521140), StringTable.GetString(-490521132), null));
+                        List<ReportRow> _config = writer.AddNode(_cabecalho, new ReportRow(StringTable.GetString(-490521106), null));
+                        writer.AddNode(_config, new ReportRow(StringTable.GetString(-490521094), _contabilidade, null));
+                        writer.AddNode(_config, new ReportRow(StringTable.GetString(-490521100), _mesesName, null));
+                        writer.AddNode(_cabecalho, new ReportRow(StringTable.GetString(-490512994), _qMov.FieldGet(StringTable.GetString(-490494097)).Trim(), null));
+                        List<ReportRow> _dados = writer.AddNode(_raiz, new ReportRow(StringTable.GetString(-490521598), null));
                         #endregion
 
                         #region Dados
-                        j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521570), _contabilidade, null));
-                        j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521568), _mesesName, null));
-                        j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521550), _CIAdjunto, null));
-                        j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521532), _CIAdjuntoOrder, null));
-                        j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521514), StripSeparators(_qMov.FieldGet(StringTable.ckg(-490498554))), null));
+                        writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490521570), _contabilidade, null));
+                        writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490521568), _mesesName, null));
+                        writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490521550), _CIAdjunto, null));
+                        writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490521532), _CIAdjuntoOrder, null));
+                        writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490521514), StripSeparators(_qMov.FieldGet(StringTable.GetString(-490498554))), null));
                         // The ref results of this call fill the holder rows. The name row is
                         // skipped when the name comes back empty.
-                        SplitLabel(_qMov.FieldGet(StringTable.ckg(-490494097)).Trim(), ref nome, ref morada, ref localidade);
-                        if (nome != string.Empty) { j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521480), nome, null)); }
-                        j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521462), morada, null));
-                        j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521444), localidade, null));
+                        SplitLabel(_qMov.FieldGet(StringTable.GetString(-490494097)).Trim(), ref nome, ref morada, ref localidade);
+                        if (nome != string.Empty) { writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490521480), nome, null)); }
+                        writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490521462), morada, null));
+                        writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490521444), localidade, null));
                         // The alternative field is used unless it is blank after trimming, in
                         // which case the first field is used. Only morada and localidade from this
                         // second call are written; nome from it goes unused.
-                        SplitLabel(_qMov.FieldGet(StringTable.ckg(-490528089)).Trim() == string.Empty ? _qMov.FieldGet(StringTable.ckg(-490494097)) : _qMov.FieldGet(StringTable.ckg(-490528089)), ref nome, ref morada, ref localidade);
-                        j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521426), morada, null));
-                        j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521424), localidade, null));
-                        j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521406), numberFormatter.amv(_qMov.FieldGetDate(StringTable.ckg(-490498979))), null));
-                        j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521388), _qMov.FieldGet(StringTable.ckg(-490498965)).Trim(), null));
-                        j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490507547), _qMov.FieldGet(StringTable.ckg(-490498883)).Trim(), null));
-                        j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490526245), _qMov.FieldGet(StringTable.ckg(-490498851)).Trim(), null));
-                        j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490526227), string.Format(StringTable.ckg(-490472443), _qMov.FieldGet(StringTable.ckg(-490498837)), _qMov.FieldGet(StringTable.ckg(-490498823))), null));
+                        SplitLabel(_qMov.FieldGet(StringTable.GetString(-490528089)).Trim() == string.Empty ? _qMov.FieldGet(StringTable.GetString(-490494097)) : _qMov.FieldGet(StringTable.GetString(-490528089)), ref nome, ref morada, ref localidade);
+                        writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490521426), morada, null));
+                        writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490521424), localidade, null));
+                        writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490521406), numberFormatter.FormatValue(_qMov.FieldGetDate(StringTable.GetString(-490498979))), null));
+                        writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490521388), _qMov.FieldGet(StringTable.GetString(-490498965)).Trim(), null));
+                        writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490507547), _qMov.FieldGet(StringTable.GetString(-490498883)).Trim(), null));
+                        writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490526245), _qMov.FieldGet(StringTable.GetString(-490498851)).Trim(), null));
+                        writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490526227), string.Format(StringTable.GetString(-490472443), _qMov.FieldGet(StringTable.GetString(-490498837)), _qMov.FieldGet(StringTable.GetString(-490498823))), null));
 
                         List<QueryParameter> _param = new List<QueryParameter>();
                         QueryParameter _pExisteId = new QueryParameter();
-                        _pExisteId.qd(StringTable.ckg(-490498611));
-                        _pExisteId.qe(_ano.Id);
+                        _pExisteId.SetName(StringTable.GetString(-490498611));
+                        _pExisteId.SetValue(_ano.Id);
                         _param.Add(_pExisteId);
                         QueryParameter _pExisteAno = new QueryParameter();
-                        _pExisteAno.qd(StringTable.ckg(-490498583));
-                        _pExisteAno.qe(_anoSel);
+                        _pExisteAno.SetName(StringTable.GetString(-490498583));
+                        _pExisteAno.SetValue(_anoSel);
                         _param.Add(_pExisteAno);
                         // Only the success of this query matters. It picks between two fixed
                         // values, and the query is freed right after.
                         MyQuery _qExiste = connection.AddQuery(_queryExistencia, _param, true);
-                        j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490526209), _qExiste.Status ? StringTable.ckg(-490494205) : StringTable.ckg(-490475319), null));
+                        writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490526209), _qExiste.Status ? StringTable.GetString(-490494205) : StringTable.GetString(-490475319), null));
                         _qExiste.FreeQuery();
                         #endregion
 
@@ -150,192 +150,192 @@ public sealed partial class ReportBuilder
                         double _valor;
                         // Entries that do not take this branch get the shorter block in the else
                         // part and no IVA section.
-                        if (_qMov.FieldGet(StringTable.ckg(-490509223)) != StringTable.ckg(-490496018))
+                        if (_qMov.FieldGet(StringTable.GetString(-490509223)) != StringTable.GetString(-490496018))
                         {
                             #region Importâncias de cálculo
                             // Reset before the first QueryValueWithTotals call, so no values from
                             // the previous entry are carried in.
                             dImportanciaIR = dImportanciaAD = dImportanciaCampo = 0;
                             // Same value either way; only the row label depends on this field.
-                            if (_qMov.FieldGet(StringTable.ckg(-490504785)) == StringTable.ckg(-490504771))
+                            if (_qMov.FieldGet(StringTable.GetString(-490504785)) == StringTable.GetString(-490504771))
                             {
-                                j.byz(_dados, a = new ReportRow(_grupo, _tipo, StringTable.ckg(-490521370), numberFormatter.amq(QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490531783), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo), 0), null));
+                                writer.AddNode(_dados, _resto = new ReportRow(_grupo, _tipo, StringTable.GetString(-490521370), numberFormatter.FormatNumber(QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490531783), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo), 0), null));
                             }
                             else
                             {
-                                j.byz(_dados, a = new ReportRow(_grupo, _tipo, StringTable.ckg(-490520594), numberFormatter.amq(QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490531783), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo), 0), null));
+                                writer.AddNode(_dados, _resto = new ReportRow(_grupo, _tipo, StringTable.GetString(-490520594), numberFormatter.FormatNumber(QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490531783), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo), 0), null));
                             }
                             // Each positive amount is written as gross-plus-IR, IR and net, then
-                            // taken off a. For example, net 700 with IR 300 writes 1000, 300 and
-                            // 700, and a drops by 700. A zero or negative amount writes nothing
-                            // and leaves a unchanged.
-                            double dImportanciaBruta = QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490505209), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                            // taken off _resto. For example, net 700 with IR 300 writes 1000, 300
+                            // and 700, and _resto drops by 700. A zero or negative amount writes
+                            // nothing and leaves _resto unchanged.
+                            double dImportanciaBruta = QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490505209), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
                             if (dImportanciaBruta > 0)
                             {
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490520796), numberFormatter.amq(dImportanciaBruta + dImportanciaIR, 0), null));
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490520765), numberFormatter.amq(dImportanciaIR, 0), null));
-                                j.byz(_dados, r1 = new ReportRow(_grupo, _tipo, StringTable.ckg(-490512977), numberFormatter.amq(dImportanciaBruta, 0), null));
-                                a.nku(numberFormatter.amq(numberFormatter.nbd(a.cvx()) - dImportanciaBruta, 0));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490520796), numberFormatter.FormatNumber(dImportanciaBruta + dImportanciaIR, 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490520765), numberFormatter.FormatNumber(dImportanciaIR, 0), null));
+                                writer.AddNode(_dados, r1 = new ReportRow(_grupo, _tipo, StringTable.GetString(-490512977), numberFormatter.FormatNumber(dImportanciaBruta, 0), null));
+                                _resto.SetValue(numberFormatter.FormatNumber(numberFormatter.ParseDouble(_resto.GetValue()) - dImportanciaBruta, 0));
                             }
-                            dImportanciaBruta = QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490512973), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                            dImportanciaBruta = QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490512973), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
                             if (dImportanciaBruta > 0)
                             {
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490520703), numberFormatter.amq(dImportanciaBruta + dImportanciaIR, 0), null));
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490520672), numberFormatter.amq(dImportanciaIR, 0), null));
-                                j.byz(_dados, r2 = new ReportRow(_grupo, _tipo, StringTable.ckg(-490512946), numberFormatter.amq(dImportanciaBruta, 0), null));
-                                a.nku(numberFormatter.amq(numberFormatter.nbd(a.cvx()) - dImportanciaBruta, 0));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490520703), numberFormatter.FormatNumber(dImportanciaBruta + dImportanciaIR, 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490520672), numberFormatter.FormatNumber(dImportanciaIR, 0), null));
+                                writer.AddNode(_dados, r2 = new ReportRow(_grupo, _tipo, StringTable.GetString(-490512946), numberFormatter.FormatNumber(dImportanciaBruta, 0), null));
+                                _resto.SetValue(numberFormatter.FormatNumber(numberFormatter.ParseDouble(_resto.GetValue()) - dImportanciaBruta, 0));
                             }
-                            dImportanciaBruta = QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490504962), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                            dImportanciaBruta = QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490504962), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
                             // This amount and the next one get only a net row, with no gross or IR
                             // rows.
                             if (dImportanciaBruta > 0)
                             {
-                                j.byz(_dados, r3 = new ReportRow(_grupo, _tipo, StringTable.ckg(-490520625), numberFormatter.amq(dImportanciaBruta, 0), null));
-                                a.nku(numberFormatter.amq(numberFormatter.nbd(a.cvx()) - dImportanciaBruta, 0));
+                                writer.AddNode(_dados, r3 = new ReportRow(_grupo, _tipo, StringTable.GetString(-490520625), numberFormatter.FormatNumber(dImportanciaBruta, 0), null));
+                                _resto.SetValue(numberFormatter.FormatNumber(numberFormatter.ParseDouble(_resto.GetValue()) - dImportanciaBruta, 0));
                             }
-                            dImportanciaBruta = QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490504359), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                            dImportanciaBruta = QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490504359), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
                             if (dImportanciaBruta > 0)
                             {
-                                j.byz(_dados, r4 = new ReportRow(_grupo, _tipo, StringTable.ckg(-490520594), numberFormatter.amq(dImportanciaBruta, 0), null));
-                                a.nku(numberFormatter.amq(numberFormatter.nbd(a.cvx()) - dImportanciaBruta, 0));
+                                writer.AddNode(_dados, r4 = new ReportRow(_grupo, _tipo, StringTable.GetString(-490520594), numberFormatter.FormatNumber(dImportanciaBruta, 0), null));
+                                _resto.SetValue(numberFormatter.FormatNumber(numberFormatter.ParseDouble(_resto.GetValue()) - dImportanciaBruta, 0));
                             }
-                            dImportanciaBruta = QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490504364), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                            dImportanciaBruta = QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490504364), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
                             if (dImportanciaBruta > 0)
                             {
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521044), numberFormatter.amq(dImportanciaBruta + dImportanciaIR, 0), null));
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490521013), numberFormatter.amq(dImportanciaIR, 0), null));
-                                j.byz(_dados, r5 = new ReportRow(_grupo, _tipo, StringTable.ckg(-490512942), numberFormatter.amq(dImportanciaBruta, 0), null));
-                                a.nku(numberFormatter.amq(numberFormatter.nbd(a.cvx()) - dImportanciaBruta, 0));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490521044), numberFormatter.FormatNumber(dImportanciaBruta + dImportanciaIR, 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490521013), numberFormatter.FormatNumber(dImportanciaIR, 0), null));
+                                writer.AddNode(_dados, r5 = new ReportRow(_grupo, _tipo, StringTable.GetString(-490512942), numberFormatter.FormatNumber(dImportanciaBruta, 0), null));
+                                _resto.SetValue(numberFormatter.FormatNumber(numberFormatter.ParseDouble(_resto.GetValue()) - dImportanciaBruta, 0));
                             }
-                            dImportanciaBruta = QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490498440), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                            dImportanciaBruta = QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490498440), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
                             if (dImportanciaBruta > 0)
                             {
-                                j.byz(_dados, jurosBruto = new ReportRow(_grupo, _tipo, StringTable.ckg(-490520951), numberFormatter.amq(dImportanciaBruta + dImportanciaIR, 0), null));
-                                j.byz(_dados, jurosIR = new ReportRow(_grupo, _tipo, StringTable.ckg(-490520920), numberFormatter.amq(dImportanciaIR, 0), null));
-                                j.byz(_dados, jurosPago = new ReportRow(_grupo, _tipo, StringTable.ckg(-490512922), numberFormatter.amq(dImportanciaBruta, 0), null));
-                                a.nku(numberFormatter.amq(numberFormatter.nbd(a.cvx()) - dImportanciaBruta, 0));
+                                writer.AddNode(_dados, jurosBruto = new ReportRow(_grupo, _tipo, StringTable.GetString(-490520951), numberFormatter.FormatNumber(dImportanciaBruta + dImportanciaIR, 0), null));
+                                writer.AddNode(_dados, jurosIR = new ReportRow(_grupo, _tipo, StringTable.GetString(-490520920), numberFormatter.FormatNumber(dImportanciaIR, 0), null));
+                                writer.AddNode(_dados, jurosPago = new ReportRow(_grupo, _tipo, StringTable.GetString(-490512922), numberFormatter.FormatNumber(dImportanciaBruta, 0), null));
+                                _resto.SetValue(numberFormatter.FormatNumber(numberFormatter.ParseDouble(_resto.GetValue()) - dImportanciaBruta, 0));
                             }
                             // Besides its own three rows, this amount is added into the juros rows
                             // when they exist. Otherwise a second set of juros-labelled rows is
                             // written without keeping a reference, so later amounts cannot add
                             // into them.
-                            dImportanciaBruta = QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490496188), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                            dImportanciaBruta = QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490496188), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
                             if (dImportanciaBruta > 0)
                             {
-                                j.byz(_dados, outrosBruto = new ReportRow(_grupo, _tipo, StringTable.ckg(-490520874), numberFormatter.amq(dImportanciaBruta + dImportanciaIR, 0), null));
-                                j.byz(_dados, outrosIR = new ReportRow(_grupo, _tipo, StringTable.ckg(-490513398), numberFormatter.amq(dImportanciaIR, 0), null));
-                                j.byz(_dados, outrosPago = new ReportRow(_grupo, _tipo, StringTable.ckg(-490513378), numberFormatter.amq(dImportanciaBruta, 0), null));
+                                writer.AddNode(_dados, outrosBruto = new ReportRow(_grupo, _tipo, StringTable.GetString(-490520874), numberFormatter.FormatNumber(dImportanciaBruta + dImportanciaIR, 0), null));
+                                writer.AddNode(_dados, outrosIR = new ReportRow(_grupo, _tipo, StringTable.GetString(-490513398), numberFormatter.FormatNumber(dImportanciaIR, 0), null));
+                                writer.AddNode(_dados, outrosPago = new ReportRow(_grupo, _tipo, StringTable.GetString(-490513378), numberFormatter.FormatNumber(dImportanciaBruta, 0), null));
                                 // The juros rows are updated in place: gross gains net plus IR, IR
                                 // gains IR, and paid gains net.
                                 if (jurosBruto != null)
                                 {
-                                    jurosBruto.nku(numberFormatter.amq(numberFormatter.nbd(jurosBruto.cvx()) + dImportanciaBruta + dImportanciaIR, 0));
-                                    jurosIR.nku(numberFormatter.amq(numberFormatter.nbd(jurosIR.cvx()) + dImportanciaIR, 0));
-                                    jurosPago.nku(numberFormatter.amq(numberFormatter.nbd(jurosPago.cvx()) + dImportanciaBruta, 0));
+                                    jurosBruto.SetValue(numberFormatter.FormatNumber(numberFormatter.ParseDouble(jurosBruto.GetValue()) + dImportanciaBruta + dImportanciaIR, 0));
+                                    jurosIR.SetValue(numberFormatter.FormatNumber(numberFormatter.ParseDouble(jurosIR.GetValue()) + dImportanciaIR, 0));
+                                    jurosPago.SetValue(numberFormatter.FormatNumber(numberFormatter.ParseDouble(jurosPago.GetValue()) + dImportanciaBruta, 0));
                                 }
                                 else
                                 {
-                                    j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490520951), numberFormatter.amq(dImportanciaBruta + dImportanciaIR, 0), null));
-                                    j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490520920), numberFormatter.amq(dImportanciaIR, 0), null));
-                                    j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490512922), numberFormatter.amq(dImportanciaBruta, 0), null));
+                                    writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490520951), numberFormatter.FormatNumber(dImportanciaBruta + dImportanciaIR, 0), null));
+                                    writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490520920), numberFormatter.FormatNumber(dImportanciaIR, 0), null));
+                                    writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490512922), numberFormatter.FormatNumber(dImportanciaBruta, 0), null));
                                 }
-                                a.nku(numberFormatter.amq(numberFormatter.nbd(a.cvx()) - dImportanciaBruta, 0));
+                                _resto.SetValue(numberFormatter.FormatNumber(numberFormatter.ParseDouble(_resto.GetValue()) - dImportanciaBruta, 0));
                             }
                             // This amount has no rows of its own. It is added into both the outros
                             // and the juros rows, or writes new rows under their labels when those
                             // are null.
-                            dImportanciaBruta = QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490496161), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                            dImportanciaBruta = QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490496161), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
                             if (dImportanciaBruta > 0)
                             {
                                 if (outrosBruto != null)
                                 {
-                                    outrosBruto.nku(numberFormatter.amq(numberFormatter.nbd(outrosBruto.cvx()) + dImportanciaBruta + dImportanciaIR, 0));
-                                    outrosIR.nku(numberFormatter.amq(numberFormatter.nbd(outrosIR.cvx()) + dImportanciaIR, 0));
-                                    outrosPago.nku(numberFormatter.amq(numberFormatter.nbd(outrosPago.cvx()) + dImportanciaBruta, 0));
+                                    outrosBruto.SetValue(numberFormatter.FormatNumber(numberFormatter.ParseDouble(outrosBruto.GetValue()) + dImportanciaBruta + dImportanciaIR, 0));
+                                    outrosIR.SetValue(numberFormatter.FormatNumber(numberFormatter.ParseDouble(outrosIR.GetValue()) + dImportanciaIR, 0));
+                                    outrosPago.SetValue(numberFormatter.FormatNumber(numberFormatter.ParseDouble(outrosPago.GetValue()) + dImportanciaBruta, 0));
                                 }
                                 else
                                 {
-                                    j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490520874), numberFormatter.amq(dImportanciaBruta + dImportanciaIR, 0), null));
-                                    j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490513398), numberFormatter.amq(dImportanciaIR, 0), null));
-                                    j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490513378), numberFormatter.amq(dImportanciaBruta, 0), null));
+                                    writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490520874), numberFormatter.FormatNumber(dImportanciaBruta + dImportanciaIR, 0), null));
+                                    writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490513398), numberFormatter.FormatNumber(dImportanciaIR, 0), null));
+                                    writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490513378), numberFormatter.FormatNumber(dImportanciaBruta, 0), null));
                                 }
                                 if (jurosBruto != null)
                                 {
-                                    jurosBruto.nku(numberFormatter.amq(numberFormatter.nbd(jurosBruto.cvx()) + dImportanciaBruta + dImportanciaIR, 0));
-                                    jurosIR.nku(numberFormatter.amq(numberFormatter.nbd(jurosIR.cvx()) + dImportanciaIR, 0));
-                                    jurosPago.nku(numberFormatter.amq(numberFormatter.nbd(jurosPago.cvx()) + dImportanciaBruta, 0));
+                                    jurosBruto.SetValue(numberFormatter.FormatNumber(numberFormatter.ParseDouble(jurosBruto.GetValue()) + dImportanciaBruta + dImportanciaIR, 0));
+                                    jurosIR.SetValue(numberFormatter.FormatNumber(numberFormatter.ParseDouble(jurosIR.GetValue()) + dImportanciaIR, 0));
+                                    jurosPago.SetValue(numberFormatter.FormatNumber(numberFormatter.ParseDouble(jurosPago.GetValue()) + dImportanciaBruta, 0));
                                 }
                                 else
                                 {
-                                    j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490520951), numberFormatter.amq(dImportanciaBruta + dImportanciaIR, 0), null));
-                                    j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490520920), numberFormatter.amq(dImportanciaIR, 0), null));
-                                    j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490512922), numberFormatter.amq(dImportanciaBruta, 0), null));
+                                    writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490520951), numberFormatter.FormatNumber(dImportanciaBruta + dImportanciaIR, 0), null));
+                                    writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490520920), numberFormatter.FormatNumber(dImportanciaIR, 0), null));
+                                    writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490512922), numberFormatter.FormatNumber(dImportanciaBruta, 0), null));
                                 }
-                                a.nku(numberFormatter.amq(numberFormatter.nbd(a.cvx()) - dImportanciaBruta, 0));
+                                _resto.SetValue(numberFormatter.FormatNumber(numberFormatter.ParseDouble(_resto.GetValue()) - dImportanciaBruta, 0));
                             }
-                            // The remainder in a plus the net amounts kept in r1 to r5 and
-                            // jurosPago. With a first at 1000 and only r1 at 300, a holds 700 and
-                            // the total is 700 + 300 = 1000. Amounts reach the total only through
+                            // The remainder in _resto plus the net amounts kept in r1 to r5 and
+                            // jurosPago. With _resto first at 1000 and only r1 at 300, _resto holds
+                            // 700 and the total is 700 + 300 = 1000. Amounts reach the total only through
                             // these references, and a row that was never written counts through
                             // the fallback string.
-                            double _total = numberFormatter.nbd(a.cvx());
-                            _total += numberFormatter.nbd(r1 != null ? r1.cvx() : StringTable.ckg(-490493339));
-                            _total += numberFormatter.nbd(r2 != null ? r2.cvx() : StringTable.ckg(-490493339));
-                            _total += numberFormatter.nbd(r3 != null ? r3.cvx() : StringTable.ckg(-490493339));
-                            _total += numberFormatter.nbd(r4 != null ? r4.cvx() : StringTable.ckg(-490493339));
-                            _total += numberFormatter.nbd(r5 != null ? r5.cvx() : StringTable.ckg(-490493339));
-                            _total += numberFormatter.nbd(jurosPago != null ? jurosPago.cvx() : StringTable.ckg(-490493339));
-                            j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490513374), numberFormatter.amq(_total, 0), null));
+                            double _total = numberFormatter.ParseDouble(_resto.GetValue());
+                            _total += numberFormatter.ParseDouble(r1 != null ? r1.GetValue() : StringTable.GetString(-490493339));
+                            _total += numberFormatter.ParseDouble(r2 != null ? r2.GetValue() : StringTable.GetString(-490493339));
+                            _total += numberFormatter.ParseDouble(r3 != null ? r3.GetValue() : StringTable.GetString(-490493339));
+                            _total += numberFormatter.ParseDouble(r4 != null ? r4.GetValue() : StringTable.GetString(-490493339));
+                            _total += numberFormatter.ParseDouble(r5 != null ? r5.GetValue() : StringTable.GetString(-490493339));
+                            _total += numberFormatter.ParseDouble(jurosPago != null ? jurosPago.GetValue() : StringTable.GetString(-490493339));
+                            writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490513374), numberFormatter.FormatNumber(_total, 0), null));
                             // Sum of two lookups. It is written even when it is zero.
-                            double _soma = QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490496150), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
-                            _soma += QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490496144), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
-                            j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490513354), numberFormatter.amq(_soma, 0), null));
+                            double _soma = QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490496150), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                            _soma += QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490496144), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                            writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490513354), numberFormatter.FormatNumber(_soma, 0), null));
                             // One gross amount is written four times, then twice multiplied by
                             // _IVA. For example, 1000 with _IVA at 0.23 writes 230.
-                            double dImportanciaABruta = QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490496221), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                            double dImportanciaABruta = QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490496221), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
                             if (dImportanciaABruta > 0)
                             {
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490513318), numberFormatter.amq(dImportanciaABruta, 0), null));
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490513298), numberFormatter.amq(dImportanciaABruta, 0), null));
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490513294), numberFormatter.amq(dImportanciaABruta, 0), null));
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490513274), numberFormatter.amq(dImportanciaABruta, 0), null));
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490513238), numberFormatter.amq(dImportanciaABruta * _IVA, 0), null));
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490513218), numberFormatter.amq(dImportanciaABruta * _IVA, 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490513318), numberFormatter.FormatNumber(dImportanciaABruta, 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490513298), numberFormatter.FormatNumber(dImportanciaABruta, 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490513294), numberFormatter.FormatNumber(dImportanciaABruta, 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490513274), numberFormatter.FormatNumber(dImportanciaABruta, 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490513238), numberFormatter.FormatNumber(dImportanciaABruta * _IVA, 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490513218), numberFormatter.FormatNumber(dImportanciaABruta * _IVA, 0), null));
                                 // Looked up only when that gross amount is positive, and written
                                 // only when this amount is positive too.
-                                double dImportanciaCampoA = QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490496155), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                                double dImportanciaCampoA = QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490496155), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
                                 if (dImportanciaCampoA > 0)
                                 {
-                                    j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490513214), numberFormatter.amq(dImportanciaCampoA, 0), null));
-                                    j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490513194), numberFormatter.amq(dImportanciaCampoA, 0), null));
+                                    writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490513214), numberFormatter.FormatNumber(dImportanciaCampoA, 0), null));
+                                    writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490513194), numberFormatter.FormatNumber(dImportanciaCampoA, 0), null));
                                 }
                             }
                             // Each of these lookups writes its row only when the amount is
                             // positive.
-                            _valor = QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490513158), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                            _valor = QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490513158), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
                             if (_valor > 0)
                             {
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490513163), numberFormatter.amq(_valor, 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490513163), numberFormatter.FormatNumber(_valor, 0), null));
                             }
-                            _valor = QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490526095), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                            _valor = QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490526095), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
                             if (_valor > 0)
                             {
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490512615), numberFormatter.amq(_valor, 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490512615), numberFormatter.FormatNumber(_valor, 0), null));
                             }
-                            _valor = QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490526068), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                            _valor = QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490526068), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
                             if (_valor > 0)
                             {
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490512595), numberFormatter.amq(_valor, 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490512595), numberFormatter.FormatNumber(_valor, 0), null));
                             }
-                            _valor = QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490531360), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                            _valor = QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490531360), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
                             if (_valor > 0)
                             {
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490512591), numberFormatter.amq(_valor, 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490512591), numberFormatter.FormatNumber(_valor, 0), null));
                             }
-                            _valor = QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490531825), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                            _valor = QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490531825), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
                             if (_valor > 0)
                             {
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490512571), numberFormatter.amq(_valor, 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490512571), numberFormatter.FormatNumber(_valor, 0), null));
                             }
 
                             // For each line of the first query, the matching line is looked up
@@ -344,56 +344,56 @@ public sealed partial class ReportBuilder
                             // first line's own amount is added. On equal amounts the first line's
                             // value is taken, which is the same number.
                             double _importanciaT = 0;
-                            string _queryLinhas = StringTable.ckg(-490512535);
+                            string _queryLinhas = StringTable.GetString(-490512535);
                             List<QueryParameter> _paramLinhas = new List<QueryParameter>();
                             QueryParameter _pLinhasId = new QueryParameter();
-                            _pLinhasId.qd(StringTable.ckg(-490498611));
-                            _pLinhasId.qe(_qMov.FieldGet(StringTable.ckg(-490498431)));
+                            _pLinhasId.SetName(StringTable.GetString(-490498611));
+                            _pLinhasId.SetValue(_qMov.FieldGet(StringTable.GetString(-490498431)));
                             _paramLinhas.Add(_pLinhasId);
                             QueryParameter _pLinhasAno = new QueryParameter();
-                            _pLinhasAno.qd(StringTable.ckg(-490498583));
-                            _pLinhasAno.qe(_anoSel);
+                            _pLinhasAno.SetName(StringTable.GetString(-490498583));
+                            _pLinhasAno.SetValue(_anoSel);
                             _paramLinhas.Add(_pLinhasAno);
                             QueryParameter _pLinhasTipo = new QueryParameter();
-                            _pLinhasTipo.qd(StringTable.ckg(-490498611));
-                            _pLinhasTipo.qe(StringTable.ckg(-490531752));
+                            _pLinhasTipo.SetName(StringTable.GetString(-490498611));
+                            _pLinhasTipo.SetValue(StringTable.GetString(-490531752));
                             _paramLinhas.Add(_pLinhasTipo);
-                            MyQuery _rs = connection.AddQuery(string.Format(_queryLinhas, StringTable.ckg(-490512781)), _paramLinhas, true);
+                            MyQuery _rs = connection.AddQuery(string.Format(_queryLinhas, StringTable.GetString(-490512781)), _paramLinhas, true);
                             if (_rs.Status)
                             {
                                 while (_rs.Status)
                                 {
                                     List<QueryParameter> _paramLinha = new List<QueryParameter>();
                                     QueryParameter _pLinhaId = new QueryParameter();
-                                    _pLinhaId.qd(StringTable.ckg(-490498611));
-                                    _pLinhaId.qe(_qMov.FieldGet(StringTable.ckg(-490498431)));
+                                    _pLinhaId.SetName(StringTable.GetString(-490498611));
+                                    _pLinhaId.SetValue(_qMov.FieldGet(StringTable.GetString(-490498431)));
                                     _paramLinha.Add(_pLinhaId);
                                     QueryParameter _pLinhaAno = new QueryParameter();
-                                    _pLinhaAno.qd(StringTable.ckg(-490498583));
-                                    _pLinhaAno.qe(_anoSel);
+                                    _pLinhaAno.SetName(StringTable.GetString(-490498583));
+                                    _pLinhaAno.SetValue(_anoSel);
                                     _paramLinha.Add(_pLinhaAno);
                                     QueryParameter _pLinhaTipo = new QueryParameter();
-                                    _pLinhaTipo.qd(StringTable.ckg(-490498611));
-                                    _pLinhaTipo.qe(StringTable.ckg(-490531783));
+                                    _pLinhaTipo.SetName(StringTable.GetString(-490498611));
+                                    _pLinhaTipo.SetValue(StringTable.GetString(-490531783));
                                     _paramLinha.Add(_pLinhaTipo);
                                     // The match is found by putting a field of the current _rs
                                     // line into the query text. The parameters repeat the client
                                     // and year of the outer query.
-                                    MyQuery _rs2 = connection.AddQuery(string.Format(_queryLinhas, string.Format(StringTable.ckg(-490512767), _rs.FieldGet(StringTable.ckg(-490494520)))), _paramLinha, true);
+                                    MyQuery _rs2 = connection.AddQuery(string.Format(_queryLinhas, string.Format(StringTable.GetString(-490512767), _rs.FieldGet(StringTable.GetString(-490494520)))), _paramLinha, true);
                                     if (_rs2.Status)
                                     {
-                                        if (_rs.FieldGetDouble(StringTable.ckg(-490512737)) > _rs2.FieldGetDouble(StringTable.ckg(-490512737)))
+                                        if (_rs.FieldGetDouble(StringTable.GetString(-490512737)) > _rs2.FieldGetDouble(StringTable.GetString(-490512737)))
                                         {
-                                            _importanciaT += _rs2.FieldGetDouble(StringTable.ckg(-490512737));
+                                            _importanciaT += _rs2.FieldGetDouble(StringTable.GetString(-490512737));
                                         }
                                         else
                                         {
-                                            _importanciaT += _rs.FieldGetDouble(StringTable.ckg(-490512737));
+                                            _importanciaT += _rs.FieldGetDouble(StringTable.GetString(-490512737));
                                         }
                                     }
                                     else
                                     {
-                                        _importanciaT += _rs.FieldGetDouble(StringTable.ckg(-490512737));
+                                        _importanciaT += _rs.FieldGetDouble(StringTable.GetString(-490512737));
                                     }
                                     // Freed on every pass, whether or not a match was found.
                                     connection.FreeQuery(_rs2);
@@ -404,34 +404,34 @@ public sealed partial class ReportBuilder
                                 // with no lines writes no row here.
                                 if (_importanciaT > 0)
                                 {
-                                    j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490512727), numberFormatter.amq(_importanciaT, 0), null));
+                                    writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490512727), numberFormatter.FormatNumber(_importanciaT, 0), null));
                                 }
                             }
                             connection.FreeQuery(_rs);
-                            _valor = QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490512707), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                            _valor = QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490512707), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
                             if (_valor > 0)
                             {
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490512696), numberFormatter.amq(_valor, 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490512696), numberFormatter.FormatNumber(_valor, 0), null));
                             }
                             // A positive amount writes its own row plus the same amount times
                             // _IVA.
-                            double _valorTaxa = QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490496216), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                            double _valorTaxa = QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490496216), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
                             if (_valorTaxa > 0)
                             {
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490512676), numberFormatter.amq(_valorTaxa, 0), null));
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490512672), numberFormatter.amq(_valorTaxa * _IVA, 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490512676), numberFormatter.FormatNumber(_valorTaxa, 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490512672), numberFormatter.FormatNumber(_valorTaxa * _IVA, 0), null));
                             }
-                            // q runs from 1 to 12, with one WriteSummaryRows call per month in
-                            // that order. The field names come from q through amr with 4, and _mes
-                            // comes from amr with 2.
-                            for (int q = 1; q <= 12; q++)
+                            // _nMes runs from 1 to 12, with one WriteSummaryRows call per month in
+                            // that order. The field names come from _nMes through PadNumber with 4, and _mes
+                            // comes from PadNumber with 2.
+                            for (int _nMes = 1; _nMes <= 12; _nMes++)
                             {
-                                string _campo1 = string.Format(StringTable.ckg(-490512652), numberFormatter.amr(q, 4));
-                                string _campo2 = string.Format(StringTable.ckg(-490514169), numberFormatter.amr(q, 4));
-                                string _campo3 = string.Format(StringTable.ckg(-490514134), numberFormatter.amr(q, 4));
-                                string _campo4 = string.Format(StringTable.ckg(-490514115), numberFormatter.amr(q, 4));
-                                string _mes = numberFormatter.amr(q, 2);
-                                WriteSummaryRows(j, _dados, _grupo, _tipo, _qMov.FieldGet(StringTable.ckg(-490498431)), _anoSel, _mes, _campo1, _campo2, _campo3, _campo4, _IRSSobreTributo, _adPercent);
+                                string _campo1 = string.Format(StringTable.GetString(-490512652), numberFormatter.PadNumber(_nMes, 4));
+                                string _campo2 = string.Format(StringTable.GetString(-490514169), numberFormatter.PadNumber(_nMes, 4));
+                                string _campo3 = string.Format(StringTable.GetString(-490514134), numberFormatter.PadNumber(_nMes, 4));
+                                string _campo4 = string.Format(StringTable.GetString(-490514115), numberFormatter.PadNumber(_nMes, 4));
+                                string _mes = numberFormatter.PadNumber(_nMes, 2);
+                                WriteSummaryRows(writer, _dados, _grupo, _tipo, _qMov.FieldGet(StringTable.GetString(-490498431)), _anoSel, _mes, _campo1, _campo2, _campo3, _campo4, _IRSSobreTributo, _adPercent);
                             }
                             #endregion
 
@@ -440,39 +440,39 @@ public sealed partial class ReportBuilder
                             // overwritten by index for each further total.
                             _lcmp.Clear();
                             QueryParameter _pInicio = new QueryParameter();
-                            _pInicio.qd(StringTable.ckg(-490474090));
+                            _pInicio.SetName(StringTable.GetString(-490474090));
                             // The year from _anoSel must fall between 1 and 9999, or the DateTime
                             // constructor throws.
-                            _pInicio.qe(numberFormatter.amu(new DateTime(numberFormatter.nbc(_anoSel), 1, 1)));
+                            _pInicio.SetValue(numberFormatter.FormatSqlDate(new DateTime(numberFormatter.ParseInt(_anoSel), 1, 1)));
                             _lcmp.Add(_pInicio);
                             QueryParameter _pFim = new QueryParameter();
-                            _pFim.qd(StringTable.ckg(-490474090));
-                            _pFim.qe(numberFormatter.amu(new DateTime(numberFormatter.nbc(_anoSel), 12, 31)));
+                            _pFim.SetName(StringTable.GetString(-490474090));
+                            _pFim.SetValue(numberFormatter.FormatSqlDate(new DateTime(numberFormatter.ParseInt(_anoSel), 12, 31)));
                             _lcmp.Add(_pFim);
                             QueryParameter _pIvaId = new QueryParameter();
-                            _pIvaId.qd(StringTable.ckg(-490498597));
-                            _pIvaId.qe(_ano.Id);
+                            _pIvaId.SetName(StringTable.GetString(-490498597));
+                            _pIvaId.SetValue(_ano.Id);
                             _lcmp.Add(_pIvaId);
                             QueryParameter _pIvaAno = new QueryParameter();
-                            _pIvaAno.qd(StringTable.ckg(-490494534));
-                            _pIvaAno.qe(_anoSel);
+                            _pIvaAno.SetName(StringTable.GetString(-490494534));
+                            _pIvaAno.SetValue(_anoSel);
                             _lcmp.Add(_pIvaAno);
                             QueryParameter _pIvaConta = new QueryParameter();
-                            _pIvaConta.qd(StringTable.ckg(-490494816));
-                            _pIvaConta.qe(StringTable.ckg(-490531571));
+                            _pIvaConta.SetName(StringTable.GetString(-490494816));
+                            _pIvaConta.SetValue(StringTable.GetString(-490531571));
                             _lcmp.Add(_pIvaConta);
-                            MyQuery _qMov3 = connection.AddQuery(string.Format(_queryTotais, StringTable.ckg(-490512781)), _lcmp, true);
+                            MyQuery _qMov3 = connection.AddQuery(string.Format(_queryTotais, StringTable.GetString(-490512781)), _lcmp, true);
                             if (_qMov3.Status)
                             {
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490514112), numberFormatter.amq(_qMov3.FieldGetDouble(StringTable.ckg(-490512737)), 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490514112), numberFormatter.FormatNumber(_qMov3.FieldGetDouble(StringTable.GetString(-490512737)), 0), null));
                             }
                             _qMov3.FreeQuery();
                             // Same query and parameters, with only the fifth parameter changed.
-                            _lcmp[4].qe(StringTable.ckg(-490514092));
-                            _qMov3 = connection.AddQuery(string.Format(_queryTotais, StringTable.ckg(-490512781)), _lcmp, true);
+                            _lcmp[4].SetValue(StringTable.GetString(-490514092));
+                            _qMov3 = connection.AddQuery(string.Format(_queryTotais, StringTable.GetString(-490512781)), _lcmp, true);
                             if (_qMov3.Status)
                             {
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490514065), numberFormatter.amq(_qMov3.FieldGetDouble(StringTable.ckg(-490512737)), 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490514065), numberFormatter.FormatNumber(_qMov3.FieldGetDouble(StringTable.GetString(-490512737)), 0), null));
                             }
                             _qMov3.FreeQuery();
                             // Each of these two values is the sum of two totals. Unlike the
@@ -480,104 +480,104 @@ public sealed partial class ReportBuilder
                             // negative sums appear too.
                             double _valorIVA, _IVAExigivelDF;
                             _valorIVA = _IVAExigivelDF = 0;
-                            _lcmp[4].qe(StringTable.ckg(-490514061));
-                            _qMov3 = connection.AddQuery(string.Format(_queryTotais, StringTable.ckg(-490512781)), _lcmp, true);
+                            _lcmp[4].SetValue(StringTable.GetString(-490514061));
+                            _qMov3 = connection.AddQuery(string.Format(_queryTotais, StringTable.GetString(-490512781)), _lcmp, true);
                             if (_qMov3.Status)
                             {
-                                _valorIVA = _qMov3.FieldGetDouble(StringTable.ckg(-490512737));
+                                _valorIVA = _qMov3.FieldGetDouble(StringTable.GetString(-490512737));
                             }
                             _qMov3.FreeQuery();
-                            _lcmp[4].qe(StringTable.ckg(-490514034));
-                            _qMov3 = connection.AddQuery(string.Format(_queryTotais, StringTable.ckg(-490512781)), _lcmp, true);
+                            _lcmp[4].SetValue(StringTable.GetString(-490514034));
+                            _qMov3 = connection.AddQuery(string.Format(_queryTotais, StringTable.GetString(-490512781)), _lcmp, true);
                             if (_qMov3.Status)
                             {
-                                _valorIVA += _qMov3.FieldGetDouble(StringTable.ckg(-490512737));
+                                _valorIVA += _qMov3.FieldGetDouble(StringTable.GetString(-490512737));
                             }
                             if (_valorIVA != 0)
                             {
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490514023), numberFormatter.amq(_valorIVA, 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490514023), numberFormatter.FormatNumber(_valorIVA, 0), null));
                             }
                             // The query is freed after the sum is checked, but the sum no longer
                             // depends on it.
                             _qMov3.FreeQuery();
 
-                            _lcmp[4].qe(StringTable.ckg(-490514003));
-                            _qMov3 = connection.AddQuery(string.Format(_queryTotais, StringTable.ckg(-490512781)), _lcmp, true);
+                            _lcmp[4].SetValue(StringTable.GetString(-490514003));
+                            _qMov3 = connection.AddQuery(string.Format(_queryTotais, StringTable.GetString(-490512781)), _lcmp, true);
                             if (_qMov3.Status)
                             {
-                                _IVAExigivelDF = _qMov3.FieldGetDouble(StringTable.ckg(-490512737));
+                                _IVAExigivelDF = _qMov3.FieldGetDouble(StringTable.GetString(-490512737));
                             }
                             _qMov3.FreeQuery();
-                            _lcmp[4].qe(StringTable.ckg(-490513992));
-                            _qMov3 = connection.AddQuery(string.Format(_queryTotais, StringTable.ckg(-490512781)), _lcmp, true);
+                            _lcmp[4].SetValue(StringTable.GetString(-490513992));
+                            _qMov3 = connection.AddQuery(string.Format(_queryTotais, StringTable.GetString(-490512781)), _lcmp, true);
                             if (_qMov3.Status)
                             {
-                                _IVAExigivelDF += _qMov3.FieldGetDouble(StringTable.ckg(-490512737));
+                                _IVAExigivelDF += _qMov3.FieldGetDouble(StringTable.GetString(-490512737));
                             }
-                            if (_IVAExigivelDF != 0) { j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490513997), numberFormatter.amq(_IVAExigivelDF, 0), null)); }
+                            if (_IVAExigivelDF != 0) { writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490513997), numberFormatter.FormatNumber(_IVAExigivelDF, 0), null)); }
                             _qMov3.FreeQuery();
-                            j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490513977), _orderName, null));
+                            writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490513977), _orderName, null));
                             // The current time is written, so files built from the same data
                             // differ from run to run.
-                            j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490513943), numberFormatter.amv(DateTime.Now), null));
+                            writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490513943), numberFormatter.FormatValue(DateTime.Now), null));
                             #endregion
                         }
                         else
                         {
                             // This block writes the order name and the time first, then the
                             // company, client and summed values.
-                            j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490513977), _orderName, null));
-                            j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490513943), numberFormatter.amv(DateTime.Now), null));
-                            j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490526073), _contabilidade, null));
-                            j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490526039), _CIAdjuntoOrder, null));
-                            j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490526007), _mesesName, null));
-                            j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490513925), _qMov.FieldGet(StringTable.ckg(-490494097)), null));
-                            j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490514419), _qMov.FieldGet(StringTable.ckg(-490498554)), null));
-                            j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490514401), _qMov.FieldGet(StringTable.ckg(-490498837)) + StringTable.ckg(-490490327) + _qMov.FieldGet(StringTable.ckg(-490498823)), null));
-                            j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490514399), _qMov.FieldGet(StringTable.ckg(-490498993)), null));
-                            j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490526911), StringTable.ckg(-490496323), null));
+                            writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490513977), _orderName, null));
+                            writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490513943), numberFormatter.FormatValue(DateTime.Now), null));
+                            writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490526073), _contabilidade, null));
+                            writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490526039), _CIAdjuntoOrder, null));
+                            writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490526007), _mesesName, null));
+                            writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490513925), _qMov.FieldGet(StringTable.GetString(-490494097)), null));
+                            writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490514419), _qMov.FieldGet(StringTable.GetString(-490498554)), null));
+                            writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490514401), _qMov.FieldGet(StringTable.GetString(-490498837)) + StringTable.GetString(-490490327) + _qMov.FieldGet(StringTable.GetString(-490498823)), null));
+                            writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490514399), _qMov.FieldGet(StringTable.GetString(-490498993)), null));
+                            writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490526911), StringTable.GetString(-490496323), null));
                             dImportanciaIR = dImportanciaAD = dImportanciaCampo = 0;
 
                             // The first field that matches wins. The later branches are not
                             // checked once one has matched.
-                            if (_qMov.FieldGet(StringTable.ckg(-490514381)) == StringTable.ckg(-490494205))
+                            if (_qMov.FieldGet(StringTable.GetString(-490514381)) == StringTable.GetString(-490494205))
                             {
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490514367), numberFormatter.amq(QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490496227), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo), 0), null));
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490514347), numberFormatter.amq(QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490496117), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo), 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490514367), numberFormatter.FormatNumber(QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490496227), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo), 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490514347), numberFormatter.FormatNumber(QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490496117), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo), 0), null));
                             }
-                            else if (_qMov.FieldGet(StringTable.ckg(-490509061)) == StringTable.ckg(-490494205))
+                            else if (_qMov.FieldGet(StringTable.GetString(-490509061)) == StringTable.GetString(-490494205))
                             {
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490514311), numberFormatter.amq(QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490496227), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo), 0), null));
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490514291), numberFormatter.amq(QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490514287), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo), 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490514311), numberFormatter.FormatNumber(QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490496227), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo), 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490514291), numberFormatter.FormatNumber(QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490514287), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo), 0), null));
                             }
                             else
                             {
                                 // Sum of two lookups written together as one row.
-                                _valor = QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490496117), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
-                                _valor += QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490508439), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490514260), numberFormatter.amq(QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490496227), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo), 0), null));
-                                j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490514256), numberFormatter.amq(_valor, 0), null));
+                                _valor = QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490496117), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                                _valor += QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490508439), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490514260), numberFormatter.FormatNumber(QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490496227), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo), 0), null));
+                                writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490514256), numberFormatter.FormatNumber(_valor, 0), null));
                             }
                             // Written for every entry in this branch, even when it is zero.
-                            _valor = QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490496117), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
-                            _valor += QueryValueWithTotals(_anoSel, _tabela, StringTable.ckg(-490514287), _qMov.FieldGet(StringTable.ckg(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
-                            j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490514236), numberFormatter.amq(_valor, 0), null));
-                            j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490514218), _orderName, null));
-                            j.byz(_dados, new ReportRow(_grupo, _tipo, StringTable.ckg(-490514184), numberFormatter.amv(DateTime.Now), null));
+                            _valor = QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490496117), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                            _valor += QueryValueWithTotals(_anoSel, _tabela, StringTable.GetString(-490514287), _qMov.FieldGet(StringTable.GetString(-490498431)), ref dImportanciaIR, ref dImportanciaAD, ref dImportanciaCampo);
+                            writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490514236), numberFormatter.FormatNumber(_valor, 0), null));
+                            writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490514218), _orderName, null));
+                            writer.AddNode(_dados, new ReportRow(_grupo, _tipo, StringTable.GetString(-490514184), numberFormatter.FormatValue(DateTime.Now), null));
                         }
 
                         #region Saida do ficheiro de dados
                         // The file name is made from the journal, the company value and two client
                         // fields, all passed through amv, with the extension added after.
-                        string _fileName = Path.Combine(pasta, numberFormatter.amv(string.Format(StringTable.ckg(-490513654), _jornal, _contabilidade, _qMov.FieldGet(StringTable.ckg(-490494097)), _qMov.FieldGet(StringTable.ckg(-490498554)))) + StringTable.ckg(-490513648));
+                        string _fileName = Path.Combine(pasta, numberFormatter.FormatValue(string.Format(StringTable.GetString(-490513654), _jornal, _contabilidade, _qMov.FieldGet(StringTable.GetString(-490494097)), _qMov.FieldGet(StringTable.GetString(-490498554)))) + StringTable.GetString(-490513648));
                         // Called before the save so the target path can be written.
-                        Directories.bdm(_fileName);
+                        Directories.EnsureDirectory(_fileName);
                         // A failed save shows a warning naming the file and sets the flag. The
                         // loop then goes on to the next entry.
-                        if (!j.byz(_fileName, true))
+                        if (!writer.SaveToFile(_fileName, true))
                         {
                             _lancamentosEmLista = true;
-                            Dialogs.axu(myWindow, Localizer.clo(StringTable.ckg(-490494365)), string.Format(Localizer.clo(StringTable.ckg(-490526808)), _fileName), MessageKind.Aviso);
+                            Dialogs.ShowMessage(myWindow, Localizer.Get(StringTable.GetString(-490494365)), string.Format(Localizer.Get(StringTable.GetString(-490526808)), _fileName), MessageKind.Aviso);
                         }
                         #endregion
                     }
@@ -590,8 +590,8 @@ public sealed partial class ReportBuilder
         Mouse.OverrideCursor = null;
         // Success is reported only when at least one entry was counted and no save failed. The
         // warning is shown when no entry was counted at all.
-        if (_nImpressos > 0) { if (!_lancamentosEmLista) Dialogs.axu(myWindow, Localizer.clo(StringTable.ckg(-490494374)), string.Format(Localizer.clo(StringTable.ckg(-490534423)), _nImpressos, pasta), MessageKind.Informacao); }
-        else Dialogs.axu(myWindow, Localizer.clo(StringTable.ckg(-490494365)), string.Format(Localizer.clo(StringTable.ckg(-490534405))), MessageKind.Aviso);
+        if (_nImpressos > 0) { if (!_lancamentosEmLista) Dialogs.ShowMessage(myWindow, Localizer.Get(StringTable.GetString(-490494374)), string.Format(Localizer.Get(StringTable.GetString(-490534423)), _nImpressos, pasta), MessageKind.Informacao); }
+        else Dialogs.ShowMessage(myWindow, Localizer.Get(StringTable.GetString(-490494365)), string.Format(Localizer.Get(StringTable.GetString(-490534405))), MessageKind.Aviso);
         return true;
     }
 }

@@ -15,7 +15,7 @@ public sealed partial class ReportBuilder
             index = FindKeyIndex(rows, string.Format(keyFormat, reference, company, period, codes[i], StringTable.GetString(-490531502)));
             // A slot qualifies only if its flag is non-empty, its stored row exists, and both
             // query fields pass. Slots that fail are skipped without using a number.
-            if (flags[i] != string.Empty && index >= 0 && numberFormatter.nbc(queries[i].FieldGet(StringTable.GetString(-490526136))) != 46 && numberFormatter.nbc(queries[i].FieldGet(StringTable.GetString(-490531536))) != 0)
+            if (flags[i] != string.Empty && index >= 0 && numberFormatter.ParseInt(queries[i].FieldGet(StringTable.GetString(-490526136))) != 46 && numberFormatter.ParseInt(queries[i].FieldGet(StringTable.GetString(-490531536))) != 0)
             {
                 // Substring throws if the field has fewer than two characters. Its first two
                 // characters choose the layout below.
@@ -24,55 +24,55 @@ public sealed partial class ReportBuilder
                 string lineFormat = StringTable.GetString(-490508410);
                 // Groups are numbered by count, not by slot, so numbers stay consecutive when
                 // slots are skipped.
-                string lineKey = string.Format(lineFormat, numberFormatter.amr(count, 4), string.Empty);
-                FillDetails(lineKey, lines, queries[i], name, title, numberFormatter.amq(count, 0));
-                ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490511131)), lineOperation, typeCode);
+                string lineKey = string.Format(lineFormat, numberFormatter.PadNumber(count, 4), string.Empty);
+                FillDetails(lineKey, lines, queries[i], name, title, numberFormatter.FormatNumber(count, 0));
+                ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490511131)), lineOperation, typeCode);
                 if (typeCode == StringTable.GetString(-490473834))
                 {
                     // A date in year 1, which is what an unset DateTime holds, is written as an
                     // empty string instead of being formatted.
-                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508395)), lineOperation, queries[i].FieldGetDate(StringTable.GetString(-490474090)).Year != 1 ? numberFormatter.amv(queries[i].FieldGetDate(StringTable.GetString(-490474090))) : string.Empty);
-                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508381)), lineOperation, queries[i].FieldGetDate(StringTable.GetString(-490474076)).Year != 1 ? numberFormatter.amv(queries[i].FieldGetDate(StringTable.GetString(-490474076))) : string.Empty);
+                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508395)), lineOperation, queries[i].FieldGetDate(StringTable.GetString(-490474090)).Year != 1 ? numberFormatter.FormatValue(queries[i].FieldGetDate(StringTable.GetString(-490474090))) : string.Empty);
+                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508381)), lineOperation, queries[i].FieldGetDate(StringTable.GetString(-490474076)).Year != 1 ? numberFormatter.FormatValue(queries[i].FieldGetDate(StringTable.GetString(-490474076))) : string.Empty);
                     index = FindKeyIndex(rows, string.Format(keyFormat, reference, company, period, codes[i], StringTable.GetString(-490531571)));
                     if (index >= 0)
                     {
-                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508367)), lineOperation, rows[index].nek(), false);
+                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508367)), lineOperation, rows[index].GetDouble(), false);
                         // Rate applied to the stored amount as a percentage. Example: 200 000 /
                         // 100 * 8 = 16 000.
-                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508337)), lineOperation, rows[index].nek() / 100d * rate, false);
+                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508337)), lineOperation, rows[index].GetDouble() / 100d * rate, false);
                     }
                     index = FindKeyIndex(rows, string.Format(keyFormat, reference, company, period, codes[i], StringTable.GetString(-490508323)));
                     if (index >= 0)
                     {
-                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508312)), lineOperation, rows[index].nek(), false);
+                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508312)), lineOperation, rows[index].GetDouble(), false);
                         // Only when the row under this suffix exists are the half-rate amount and
                         // the total written. Otherwise only one line is taken from the other key.
                         index = FindKeyIndex(rows, string.Format(keyFormat, reference, company, period, codes[i], StringTable.GetString(-490531502)));
                         if (index >= 0)
                         {
-                            ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508314)), lineOperation, rows[index].nek(), false);
-                            ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508300)), lineOperation, rows[index].nek(), false);
+                            ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508314)), lineOperation, rows[index].GetDouble(), false);
+                            ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508300)), lineOperation, rows[index].GetDouble(), false);
                             // Half of the rate applied to the stored amount. Example: 200 000 /
                             // 100 / 2 * 8 = 8 000.
-                            ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508798)), lineOperation, rows[index].nek() / 100d / 2d * rate, false);
+                            ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508798)), lineOperation, rows[index].GetDouble() / 100d / 2d * rate, false);
                             // The half-rate amount goes into one total as well as into the group.
                             // That total is one of those InsertDetailRows adds into its combined
                             // total.
-                            ApplyNumericOperation(totals, StringTable.GetString(-490508784), totalOperation, rows[index].nek() / 100d / 2d * rate, false);
+                            ApplyNumericOperation(totals, StringTable.GetString(-490508784), totalOperation, rows[index].GetDouble() / 100d / 2d * rate, false);
                         }
                         else
                         {
                             index = FindKeyIndex(rows, string.Format(keyFormat, reference, company, period, codes[i], StringTable.GetString(-490531571)));
                             if (index >= 0)
                             {
-                                ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508314)), lineOperation, rows[index].nek(), false);
+                                ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508314)), lineOperation, rows[index].GetDouble(), false);
                             }
                         }
                     }
-                    double balance = numberFormatter.nbd(ReadLineValue(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508337))));
-                    balance -= numberFormatter.nbd(ReadLineValue(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508312))));
-                    balance -= numberFormatter.nbd(ReadLineValue(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508798))));
-                    ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508764)), lineOperation, balance, true);
+                    double balance = numberFormatter.ParseDouble(ReadLineValue(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508337))));
+                    balance -= numberFormatter.ParseDouble(ReadLineValue(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508312))));
+                    balance -= numberFormatter.ParseDouble(ReadLineValue(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508798))));
+                    ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508764)), lineOperation, balance, true);
                 }
                 else
                 {
@@ -80,8 +80,8 @@ public sealed partial class ReportBuilder
                     List<QueryParameter> parameters = new List<QueryParameter>();
                     parameters.Clear();
                     QueryParameter parameter = new QueryParameter();
-                    parameter.qd(StringTable.GetString(-490508750));
-                    parameter.qe(queries[i].FieldGet(StringTable.GetString(-490531536)));
+                    parameter.SetName(StringTable.GetString(-490508750));
+                    parameter.SetValue(queries[i].FieldGet(StringTable.GetString(-490531536)));
                     parameters.Add(parameter);
                     Shared.MyQuery limitQuery = connection.AddQuery(querySql, parameters, true, section);
                     if (limitQuery.Status)
@@ -95,85 +95,85 @@ public sealed partial class ReportBuilder
                         limit = 0;
                     }
                     limitQuery.FreeQuery();
-                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508706)), lineOperation, queries[i].FieldGetDate(StringTable.GetString(-490474090)).Year != 1 ? numberFormatter.amv(queries[i].FieldGetDate(StringTable.GetString(-490474090))) : string.Empty);
-                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508692)), lineOperation, queries[i].FieldGetDate(StringTable.GetString(-490474076)).Year != 1 ? numberFormatter.amv(queries[i].FieldGetDate(StringTable.GetString(-490474076))) : string.Empty);
+                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508706)), lineOperation, queries[i].FieldGetDate(StringTable.GetString(-490474090)).Year != 1 ? numberFormatter.FormatValue(queries[i].FieldGetDate(StringTable.GetString(-490474090))) : string.Empty);
+                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508692)), lineOperation, queries[i].FieldGetDate(StringTable.GetString(-490474076)).Year != 1 ? numberFormatter.FormatValue(queries[i].FieldGetDate(StringTable.GetString(-490474076))) : string.Empty);
                     index = FindKeyIndex(rows, string.Format(keyFormat, reference, company, period, codes[i], StringTable.GetString(-490531571)));
                     if (index >= 0)
                     {
                         // The limit is never allowed above the amount stored under this key. If
                         // that row is missing, the queried limit is used as is.
-                        if (limit > rows[index].nek())
+                        if (limit > rows[index].GetDouble())
                         {
-                            limit = rows[index].nek();
+                            limit = rows[index].GetDouble();
                         }
-                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508678)), lineOperation, rows[index].nek(), false);
-                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508664)), lineOperation, rows[index].nek() / 100d * rate, false);
+                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508678)), lineOperation, rows[index].GetDouble(), false);
+                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508664)), lineOperation, rows[index].GetDouble() / 100d * rate, false);
                     }
                     index = FindKeyIndex(rows, string.Format(keyFormat, reference, company, period, codes[i], StringTable.GetString(-490531471)));
                     if (index >= 0)
                     {
-                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508666)), lineOperation, rows[index].nek(), false);
+                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508666)), lineOperation, rows[index].GetDouble(), false);
                         // Caps the base implied by the stored amount at the full rate by the
                         // limit. Example: stored 800 at rate 8 gives 800 * 100 / 8 = 10 000, and a
                         // limit of 6 000 makes the amount 6 000. With a rate of zero the quotient
                         // is infinite, or NaN for a zero amount, and a NaN fails the comparison,
                         // so NaN is written.
-                        amount = limit < rows[index].nek() * 100d / rate ? limit : rows[index].nek() * 100d / rate;
-                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508652)), lineOperation, amount, false);
+                        amount = limit < rows[index].GetDouble() * 100d / rate ? limit : rows[index].GetDouble() * 100d / rate;
+                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508652)), lineOperation, amount, false);
                     }
                     index = FindKeyIndex(rows, string.Format(keyFormat, reference, company, period, codes[i], StringTable.GetString(-490508323)));
                     if (index >= 0)
                     {
-                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508638)), lineOperation, rows[index].nek(), false);
+                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508638)), lineOperation, rows[index].GetDouble(), false);
                         // Same cap, but the stored amount is taken at half the rate. Example: 400
                         // * 100 / (8 / 2) = 10 000, compared with the limit.
-                        amount = limit < rows[index].nek() * 100d / (rate / 2d) ? limit : rows[index].nek() * 100d / (rate / 2d);
-                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508624)), lineOperation, amount, false);
+                        amount = limit < rows[index].GetDouble() * 100d / (rate / 2d) ? limit : rows[index].GetDouble() * 100d / (rate / 2d);
+                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508624)), lineOperation, amount, false);
                     }
                     // Looks up the same key as the block before, so the same row also feeds a
                     // second line and one of the per-type totals.
                     index = FindKeyIndex(rows, string.Format(keyFormat, reference, company, period, codes[i], StringTable.GetString(-490508323)));
                     if (index >= 0)
                     {
-                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490508594)), lineOperation, rows[index].nek(), false);
+                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490508594)), lineOperation, rows[index].GetDouble(), false);
                         // Only these six type codes add the amount into a total. Any other code
                         // writes the line and adds to no total.
                         if (typeCode == StringTable.GetString(-490508580))
                         {
-                            ApplyNumericOperation(totals, StringTable.GetString(-490508587), totalOperation, rows[index].nek(), false);
+                            ApplyNumericOperation(totals, StringTable.GetString(-490508587), totalOperation, rows[index].GetDouble(), false);
                         }
                         else if (typeCode == StringTable.GetString(-490508551))
                         {
-                            ApplyNumericOperation(totals, StringTable.GetString(-490508558), totalOperation, rows[index].nek(), false);
+                            ApplyNumericOperation(totals, StringTable.GetString(-490508558), totalOperation, rows[index].GetDouble(), false);
                         }
                         else if (typeCode == StringTable.GetString(-490510074))
                         {
-                            ApplyNumericOperation(totals, StringTable.GetString(-490510049), totalOperation, rows[index].nek(), false);
+                            ApplyNumericOperation(totals, StringTable.GetString(-490510049), totalOperation, rows[index].GetDouble(), false);
                         }
                         else if (typeCode == StringTable.GetString(-490510045))
                         {
-                            ApplyNumericOperation(totals, StringTable.GetString(-490510020), totalOperation, rows[index].nek(), false);
+                            ApplyNumericOperation(totals, StringTable.GetString(-490510020), totalOperation, rows[index].GetDouble(), false);
                         }
                         else if (typeCode == StringTable.GetString(-490473804))
                         {
-                            ApplyNumericOperation(totals, StringTable.GetString(-490510016), totalOperation, rows[index].nek(), false);
+                            ApplyNumericOperation(totals, StringTable.GetString(-490510016), totalOperation, rows[index].GetDouble(), false);
                         }
                         else if (typeCode == StringTable.GetString(-490475043))
                         {
-                            ApplyNumericOperation(totals, StringTable.GetString(-490509996), totalOperation, rows[index].nek(), false);
+                            ApplyNumericOperation(totals, StringTable.GetString(-490509996), totalOperation, rows[index].GetDouble(), false);
                         }
                     }
                     index = FindKeyIndex(rows, string.Format(keyFormat, reference, company, period, codes[i], StringTable.GetString(-490509960)));
                     if (index >= 0)
                     {
-                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490509965)), lineOperation, rows[index].nek(), true);
-                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490509951)), lineOperation, rows[index].nek() * rate / 100d, true);
+                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490509965)), lineOperation, rows[index].GetDouble(), true);
+                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490509951)), lineOperation, rows[index].GetDouble() * rate / 100d, true);
                     }
                     else
                     {
                         // When the row is missing, the rate line is still written, as 0, so the
                         // line exists in every group.
-                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(count, 4), StringTable.GetString(-490509951)), lineOperation, 0, true);
+                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(count, 4), StringTable.GetString(-490509951)), lineOperation, 0, true);
                     }
                 }
             }
@@ -201,7 +201,7 @@ public sealed partial class ReportBuilder
         string[] noteKeys = { StringTable.GetString(-490515218), StringTable.GetString(-490515204), StringTable.GetString(-490514678), StringTable.GetString(-490514664), StringTable.GetString(-490514666), StringTable.GetString(-490514652), StringTable.GetString(-490514638), StringTable.GetString(-490514624), StringTable.GetString(-490514594), StringTable.GetString(-490514580), StringTable.GetString(-490514566), StringTable.GetString(-490514552), StringTable.GetString(-490514554), StringTable.GetString(-490514540), StringTable.GetString(-490514526), StringTable.GetString(-490514512) };
         for (int i = 0; i < 4; i++)
         {
-            if (flags[i] == StringTable.GetString(-490494147) && numberFormatter.nbc(queries[i].FieldGet(StringTable.GetString(-490526136))) != 46)
+            if (flags[i] == StringTable.GetString(-490494147) && numberFormatter.ParseInt(queries[i].FieldGet(StringTable.GetString(-490526136))) != 46)
             {
                 // number is advanced here and again after every page, so a slot's first page is
                 // numbered two past the last page of the previous slot. Example: a first slot with
@@ -213,24 +213,24 @@ public sealed partial class ReportBuilder
                 // and both dates use the same parameter name.
                 parameters.Clear();
                 parameter = new QueryParameter();
-                parameter.qd(StringTable.GetString(-490496450));
-                parameter.qe(reference);
+                parameter.SetName(StringTable.GetString(-490496450));
+                parameter.SetValue(reference);
                 parameters.Add(parameter);
                 parameter = new QueryParameter();
-                parameter.qd(StringTable.GetString(-490496436));
-                parameter.qe(numberFormatter.amu(fromDate));
+                parameter.SetName(StringTable.GetString(-490496436));
+                parameter.SetValue(numberFormatter.FormatSqlDate(fromDate));
                 parameters.Add(parameter);
                 parameter = new QueryParameter();
-                parameter.qd(StringTable.GetString(-490496436));
-                parameter.qe(numberFormatter.amu(toDate));
+                parameter.SetName(StringTable.GetString(-490496436));
+                parameter.SetValue(numberFormatter.FormatSqlDate(toDate));
                 parameters.Add(parameter);
                 parameter = new QueryParameter();
-                parameter.qd(StringTable.GetString(-490484215));
-                parameter.qe(codes[i]);
+                parameter.SetName(StringTable.GetString(-490484215));
+                parameter.SetValue(codes[i]);
                 parameters.Add(parameter);
                 parameter = new QueryParameter();
-                parameter.qd(StringTable.GetString(-490501244));
-                parameter.qe(reference);
+                parameter.SetName(StringTable.GetString(-490501244));
+                parameter.SetValue(reference);
                 parameters.Add(parameter);
                 Shared.MyQuery detailQuery = connection.AddQuery(querySql, parameters, true, section);
                 // Each pass of this loop is one page. It continues from the row where the previous
@@ -241,19 +241,19 @@ public sealed partial class ReportBuilder
                     // rows.
                     double secondTotal = 0, firstTotal = 0, secondAmount = 0, firstAmount = 0;
                     int row = 0;
-                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(number, 4), StringTable.GetString(-490532655)), lineOperation, numberFormatter.amq(number, 0));
-                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(number, 4), StringTable.GetString(-490532627)), lineOperation, name);
-                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(number, 4), StringTable.GetString(-490532615)), lineOperation, title);
-                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(number, 4), StringTable.GetString(-490532619)), lineOperation, queries[i].FieldGet(StringTable.GetString(-490498554)));
-                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(number, 4), StringTable.GetString(-490532095)), lineOperation, string.Empty);
+                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(number, 4), StringTable.GetString(-490532655)), lineOperation, numberFormatter.FormatNumber(number, 0));
+                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(number, 4), StringTable.GetString(-490532627)), lineOperation, name);
+                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(number, 4), StringTable.GetString(-490532615)), lineOperation, title);
+                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(number, 4), StringTable.GetString(-490532619)), lineOperation, queries[i].FieldGet(StringTable.GetString(-490498554)));
+                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(number, 4), StringTable.GetString(-490532095)), lineOperation, string.Empty);
                     SplitLabel(queries[i].FieldGet(StringTable.GetString(-490494097)), ref labelFirst, ref labelSecond, ref labelThird);
-                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(number, 4), StringTable.GetString(-490532067)), lineOperation, labelFirst);
-                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(number, 4), StringTable.GetString(-490532055)), lineOperation, labelSecond);
-                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(number, 4), StringTable.GetString(-490532059)), lineOperation, labelThird);
-                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(number, 4), StringTable.GetString(-490532047)), lineOperation, queries[i].FieldGet(StringTable.GetString(-490526168)));
-                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(number, 4), StringTable.GetString(-490532019)), lineOperation, StringTable.GetString(-490514482));
-                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(number, 4), StringTable.GetString(-490532007)), lineOperation, StringTable.GetString(-490514489));
-                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(number, 4), StringTable.GetString(-490532011)), lineOperation, StringTable.GetString(-490497818));
+                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(number, 4), StringTable.GetString(-490532067)), lineOperation, labelFirst);
+                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(number, 4), StringTable.GetString(-490532055)), lineOperation, labelSecond);
+                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(number, 4), StringTable.GetString(-490532059)), lineOperation, labelThird);
+                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(number, 4), StringTable.GetString(-490532047)), lineOperation, queries[i].FieldGet(StringTable.GetString(-490526168)));
+                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(number, 4), StringTable.GetString(-490532019)), lineOperation, StringTable.GetString(-490514482));
+                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(number, 4), StringTable.GetString(-490532007)), lineOperation, StringTable.GetString(-490514489));
+                    ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(number, 4), StringTable.GetString(-490532011)), lineOperation, StringTable.GetString(-490497818));
                     // Sixteen is the length of each key array. Indexing them past that would
                     // throw.
                     while (detailQuery.Status && row < 16)
@@ -265,7 +265,7 @@ public sealed partial class ReportBuilder
                         string code;
                         // When the detail row's code reads as zero, the slot's own code is used
                         // instead.
-                        if (numberFormatter.nbc(detailQuery.FieldGet(StringTable.GetString(-490528357))) == 0)
+                        if (numberFormatter.ParseInt(detailQuery.FieldGet(StringTable.GetString(-490528357))) == 0)
                         {
                             code = queries[i].FieldGet(StringTable.GetString(-490501935));
                         }
@@ -273,20 +273,20 @@ public sealed partial class ReportBuilder
                         {
                             code = detailQuery.FieldGet(StringTable.GetString(-490528357));
                         }
-                        ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(number, 4), codeKeys[row]), lineOperation, code);
+                        ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(number, 4), codeKeys[row]), lineOperation, code);
                         // Start and end are both built from the same date field, month followed by
                         // day.
-                        ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(number, 4), startKeys[row]), lineOperation, numberFormatter.amr(detailQuery.FieldGetDate(StringTable.GetString(-490496436)).Month, 2) + numberFormatter.amr(detailQuery.FieldGetDate(StringTable.GetString(-490496436)).Day, 2));
-                        ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(number, 4), endKeys[row]), lineOperation, numberFormatter.amr(detailQuery.FieldGetDate(StringTable.GetString(-490496436)).Month, 2) + numberFormatter.amr(detailQuery.FieldGetDate(StringTable.GetString(-490496436)).Day, 2));
-                        ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(number, 4), typeKeys[row]), lineOperation, StringTable.GetString(-490496323));
-                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(number, 4), firstAmountKeys[row]), lineOperation, firstAmount, true);
-                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(number, 4), secondAmountKeys[row]), lineOperation, secondAmount, true);
-                        ApplyOperation(lines, string.Format(lineFormat, numberFormatter.amr(number, 4), noteKeys[row]), lineOperation, detailQuery.FieldGet(StringTable.GetString(-490514476)));
+                        ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(number, 4), startKeys[row]), lineOperation, numberFormatter.PadNumber(detailQuery.FieldGetDate(StringTable.GetString(-490496436)).Month, 2) + numberFormatter.PadNumber(detailQuery.FieldGetDate(StringTable.GetString(-490496436)).Day, 2));
+                        ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(number, 4), endKeys[row]), lineOperation, numberFormatter.PadNumber(detailQuery.FieldGetDate(StringTable.GetString(-490496436)).Month, 2) + numberFormatter.PadNumber(detailQuery.FieldGetDate(StringTable.GetString(-490496436)).Day, 2));
+                        ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(number, 4), typeKeys[row]), lineOperation, StringTable.GetString(-490496323));
+                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(number, 4), firstAmountKeys[row]), lineOperation, firstAmount, true);
+                        ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(number, 4), secondAmountKeys[row]), lineOperation, secondAmount, true);
+                        ApplyOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(number, 4), noteKeys[row]), lineOperation, detailQuery.FieldGet(StringTable.GetString(-490514476)));
                         row++;
                         detailQuery.Skip();
                     }
-                    ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(number, 4), StringTable.GetString(-490514462)), lineOperation, firstTotal, false);
-                    ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.amr(number, 4), StringTable.GetString(-490514448)), lineOperation, secondTotal, false);
+                    ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(number, 4), StringTable.GetString(-490514462)), lineOperation, firstTotal, false);
+                    ApplyNumericOperation(lines, string.Format(lineFormat, numberFormatter.PadNumber(number, 4), StringTable.GetString(-490514448)), lineOperation, secondTotal, false);
                     // Unlike the page totals, this total collects the second amount across all
                     // pages and slots.
                     ApplyNumericOperation(totals, StringTable.GetString(-490514930), totalOperation, secondTotal, false);
@@ -307,69 +307,69 @@ public sealed partial class ReportBuilder
         int index = FindIndex(totals, StringTable.GetString(-490514926));
         // This combined total is first set, which replaces any value left by an earlier shift,
         // and then added to. A missing source gives an empty value.
-        ApplyOperation(totals, StringTable.GetString(-490514906), setOperation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490514906), setOperation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490508784));
-        ApplyOperation(totals, StringTable.GetString(-490514906), addOperation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490514906), addOperation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490508587));
-        ApplyOperation(totals, StringTable.GetString(-490514906), addOperation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490514906), addOperation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490508558));
-        ApplyOperation(totals, StringTable.GetString(-490514906), addOperation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490514906), addOperation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490510049));
-        ApplyOperation(totals, StringTable.GetString(-490514906), addOperation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490514906), addOperation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490510020));
-        ApplyOperation(totals, StringTable.GetString(-490514906), addOperation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490514906), addOperation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490510016));
-        ApplyOperation(totals, StringTable.GetString(-490514906), addOperation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490514906), addOperation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490509996));
-        ApplyOperation(totals, StringTable.GetString(-490514906), addOperation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490514906), addOperation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490511430));
         // Each of these groups is first set and then added to. The set has to come first, because
         // it replaces any earlier value.
-        ApplyOperation(totals, StringTable.GetString(-490514870), setOperation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490514870), setOperation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490514850));
-        ApplyOperation(totals, StringTable.GetString(-490514870), addOperation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490514870), addOperation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490514846));
-        ApplyOperation(totals, StringTable.GetString(-490514870), addOperation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490514870), addOperation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490512165));
-        ApplyOperation(totals, StringTable.GetString(-490514826), setOperation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490514826), setOperation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490511593));
-        ApplyOperation(totals, StringTable.GetString(-490514826), addOperation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490514826), addOperation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490514790));
-        ApplyOperation(totals, StringTable.GetString(-490514826), addOperation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490514826), addOperation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490514770));
-        ApplyOperation(totals, StringTable.GetString(-490514766), setOperation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490514766), setOperation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490514746));
-        ApplyOperation(totals, StringTable.GetString(-490514766), addOperation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490514766), addOperation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490511666));
-        ApplyOperation(totals, StringTable.GetString(-490514766), addOperation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490514766), addOperation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490514710));
-        ApplyOperation(totals, StringTable.GetString(-490514766), addOperation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490514766), addOperation, index >= 0 ? totals[index].GetValue() : string.Empty);
         bool success = true;
         // Stops at the first insert that returns a negative result. Rows inserted before it are
         // not undone here.
         for (int i = 0; i < lines.Count & success; i++)
         {
             target.ClearFieldsInfo();
-            if (lines[i].bvf() != string.Empty)
+            if (lines[i].GetValue() != string.Empty)
             {
                 // A line holding this value is skipped only when its key is exactly 13 characters
                 // long. The same value under a key of any other length is written.
-                if (lines[i].bvf() != StringTable.GetString(-490493339) || lines[i].bve().Length != 13)
+                if (lines[i].GetValue() != StringTable.GetString(-490493339) || lines[i].GetKey().Length != 13)
                 {
                     target.FieldPut(StringTable.GetString(-490533739), ownerCode);
                     target.FieldPut(StringTable.GetString(-490535226), company);
                     target.FieldPut(StringTable.GetString(-490535212), period);
-                    target.FieldPut(StringTable.GetString(-490533681), lines[i].bvd());
-                    target.FieldPut(StringTable.GetString(-490533725), lines[i].bve());
+                    target.FieldPut(StringTable.GetString(-490533681), lines[i].Section);
+                    target.FieldPut(StringTable.GetString(-490533725), lines[i].GetKey());
                     // This one value is stored as the other string. All other values are stored
                     // unchanged.
-                    if (lines[i].bvf() == StringTable.GetString(-490499280))
+                    if (lines[i].GetValue() == StringTable.GetString(-490499280))
                     {
                         target.FieldPut(StringTable.GetString(-490533711), StringTable.GetString(-490493339));
                     }
                     else
                     {
-                        target.FieldPut(StringTable.GetString(-490533711), lines[i].bvf());
+                        target.FieldPut(StringTable.GetString(-490533711), lines[i].GetValue());
                     }
                     success = target.Insert(StringTable.GetString(-490516212), section) >= 0;
                 }
@@ -433,45 +433,45 @@ public sealed partial class ReportBuilder
         index = FindIndex(totals, StringTable.GetString(-490516161));
         // Copies each source total into its own key. A missing source copies an empty value, and
         // that target is then skipped by the insert loop.
-        ApplyOperation(totals, StringTable.GetString(-490516101), operation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490516101), operation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490514906));
-        ApplyOperation(totals, StringTable.GetString(-490516081), operation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490516081), operation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490514870));
-        ApplyOperation(totals, StringTable.GetString(-490516077), operation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490516077), operation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490511862));
-        ApplyOperation(totals, StringTable.GetString(-490516057), operation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490516057), operation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490514826));
-        ApplyOperation(totals, StringTable.GetString(-490516021), operation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490516021), operation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490509140));
-        ApplyOperation(totals, StringTable.GetString(-490516001), operation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490516001), operation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490509095));
-        ApplyOperation(totals, StringTable.GetString(-490515997), operation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490515997), operation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490508523));
-        ApplyOperation(totals, StringTable.GetString(-490515977), operation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490515977), operation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490508475));
-        ApplyOperation(totals, StringTable.GetString(-490516453), operation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490516453), operation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490516157));
-        ApplyOperation(totals, StringTable.GetString(-490516433), operation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490516433), operation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490516137));
-        ApplyOperation(totals, StringTable.GetString(-490516429), operation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490516429), operation, index >= 0 ? totals[index].GetValue() : string.Empty);
         index = FindIndex(totals, StringTable.GetString(-490516409));
-        ApplyOperation(totals, StringTable.GetString(-490516373), operation, index >= 0 ? totals[index].bvf() : string.Empty);
+        ApplyOperation(totals, StringTable.GetString(-490516373), operation, index >= 0 ? totals[index].GetValue() : string.Empty);
         for (int i = 0; i < totals.Count & success; i++)
         {
             target.ClearFieldsInfo();
-            if (totals[i].bvf() != string.Empty)
+            if (totals[i].GetValue() != string.Empty)
             {
                 // Total rows are stored with an empty owner code, while detail rows carry
                 // ownerCode.
                 target.FieldPut(StringTable.GetString(-490533739), string.Empty);
                 target.FieldPut(StringTable.GetString(-490535226), company);
                 target.FieldPut(StringTable.GetString(-490535212), period);
-                target.FieldPut(StringTable.GetString(-490533681), totals[i].bvd());
-                target.FieldPut(StringTable.GetString(-490533725), totals[i].bve());
-                target.FieldPut(StringTable.GetString(-490533711), totals[i].bvf());
+                target.FieldPut(StringTable.GetString(-490533681), totals[i].Section);
+                target.FieldPut(StringTable.GetString(-490533725), totals[i].GetKey());
+                target.FieldPut(StringTable.GetString(-490533711), totals[i].GetValue());
                 // Only totals for which ngx() is true get the rounded, adjustment and difference
                 // fields. The others keep only the raw value.
-                if (totals[i].ngx())
+                if (totals[i].IsActive)
                 {
                     double adjustment;
                     // The adjustment is read from stored data only when adjust is set. Otherwise
@@ -479,13 +479,13 @@ public sealed partial class ReportBuilder
                     if (adjust)
                     {
                         adjustment = 0;
-                        QueryAmount(section, company, period, totals[i].bve(), StringTable.GetString(-490516353), ref adjustment);
+                        QueryAmount(section, company, period, totals[i].GetKey(), StringTable.GetString(-490516353), ref adjustment);
                     }
                     else
                     {
                         adjustment = 0;
                     }
-                    double amount = numberFormatter.nbd(totals[i].bvf());
+                    double amount = numberFormatter.ParseDouble(totals[i].GetValue());
                     target.FieldPut(StringTable.GetString(-490516339), amount, 2, false);
                     // Rounds the net amount to whole thousands, half up, by integer division on
                     // longs. Both amount and adjustment are truncated to whole units first, then

@@ -29,43 +29,43 @@ public sealed partial class ReportBuilder
             {
                 int rowIndex; double amount;
                 string itemType = items[index].FieldGet(StringTable.GetString(-490536475));
-                string limitFlag = configReader.clv(StringTable.GetString(-490536484), StringTable.GetString(-490536489), itemType, StringTable.GetString(-490511203), section);
-                string markFlag = configReader.clv(StringTable.GetString(-490536484), StringTable.GetString(-490536489), itemType, StringTable.GetString(-490511189), section);
+                string limitFlag = configReader.Lookup(StringTable.GetString(-490536484), StringTable.GetString(-490536489), itemType, StringTable.GetString(-490511203), section);
+                string markFlag = configReader.Lookup(StringTable.GetString(-490536484), StringTable.GetString(-490536489), itemType, StringTable.GetString(-490511189), section);
                 // Type 53 passes only when the second field parses to 8, unless includeAll is set.
                 // The numeric field must parse above zero.
-                if (codes[index] != StringTable.GetString(-490494147) && codes[index] != StringTable.GetString(-490494808) && numberFormatter.nbc(items[index].FieldGet(StringTable.GetString(-490534355))) > 0 && items[index].FieldGet(StringTable.GetString(-490526136)) != StringTable.GetString(-490511175) && items[index].FieldGet(StringTable.GetString(-490526136)) != StringTable.GetString(-490511182) && ((numberFormatter.nbc(items[index].FieldGet(StringTable.GetString(-490526136))) != 53) || (numberFormatter.nbc(items[index].FieldGet(StringTable.GetString(-490526136))) == 53 && numberFormatter.nbc(items[index].FieldGet(StringTable.GetString(-490526168))) == 8) || includeAll))
+                if (codes[index] != StringTable.GetString(-490494147) && codes[index] != StringTable.GetString(-490494808) && numberFormatter.ParseInt(items[index].FieldGet(StringTable.GetString(-490534355))) > 0 && items[index].FieldGet(StringTable.GetString(-490526136)) != StringTable.GetString(-490511175) && items[index].FieldGet(StringTable.GetString(-490526136)) != StringTable.GetString(-490511182) && ((numberFormatter.ParseInt(items[index].FieldGet(StringTable.GetString(-490526136))) != 53) || (numberFormatter.ParseInt(items[index].FieldGet(StringTable.GetString(-490526136))) == 53 && numberFormatter.ParseInt(items[index].FieldGet(StringTable.GetString(-490526168))) == 8) || includeAll))
                 {
                     counter++;
                     format = StringTable.GetString(-490511156);
                     // Clears the previous item's parameters so each query gets exactly these four.
                     parameters.Clear();
                     QueryParameter entityParameter = new QueryParameter();
-                    entityParameter.qd(StringTable.GetString(-490479545));
-                    entityParameter.qe(entityCode);
+                    entityParameter.SetName(StringTable.GetString(-490479545));
+                    entityParameter.SetValue(entityCode);
                     parameters.Add(entityParameter);
                     QueryParameter prefixParameter = new QueryParameter();
-                    prefixParameter.qd(StringTable.GetString(-490479531));
-                    prefixParameter.qe(prefix);
+                    prefixParameter.SetName(StringTable.GetString(-490479531));
+                    prefixParameter.SetValue(prefix);
                     parameters.Add(prefixParameter);
                     QueryParameter groupParameter = new QueryParameter();
-                    groupParameter.qd(StringTable.GetString(-490531062));
-                    groupParameter.qe(groupCode);
+                    groupParameter.SetName(StringTable.GetString(-490531062));
+                    groupParameter.SetValue(groupCode);
                     parameters.Add(groupParameter);
                     QueryParameter idParameter = new QueryParameter();
-                    idParameter.qd(StringTable.GetString(-490479517));
-                    idParameter.qe(ids[index]);
+                    idParameter.SetName(StringTable.GetString(-490479517));
+                    idParameter.SetValue(ids[index]);
                     parameters.Add(idParameter);
                     query = connection.AddQuery(queryName, parameters, true, section);
                     if (query.Status)
                     {
                         // format takes {0} as the padded counter and {1} as the line suffix. The
                         // title uses an empty suffix.
-                        string title = string.Format(format, numberFormatter.amr(counter, 4), string.Empty);
-                        FillDetails(title, lines, items[index], firstColumn, secondColumn, numberFormatter.amq(counter, 0));
+                        string title = string.Format(format, numberFormatter.PadNumber(counter, 4), string.Empty);
+                        FillDetails(title, lines, items[index], firstColumn, secondColumn, numberFormatter.FormatNumber(counter, 0));
                         // An empty field does not start with 'I'.
                         if (items[index].FieldGet(StringTable.GetString(-490511141)).StartsWith('I') || items[index].FieldGet(StringTable.GetString(-490526168)) == StringTable.GetString(-490503138) || items[index].FieldGet(StringTable.GetString(-490526168)) == StringTable.GetString(-490493323) || items[index].FieldGet(StringTable.GetString(-490526168)) == StringTable.GetString(-490493299))
                         {
-                            ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490511127)), mode, StringTable.GetString(-490525323));
+                            ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490511127)), mode, StringTable.GetString(-490525323));
                         }
                         // markFlag is read from configuration per item type. It decides whether a
                         // mark line is written at all.
@@ -73,11 +73,11 @@ public sealed partial class ReportBuilder
                         {
                             if (items[index].FieldGet(StringTable.GetString(-490532838)) == StringTable.GetString(-490495342) || items[index].FieldGet(StringTable.GetString(-490532838)) == StringTable.GetString(-490527797))
                             {
-                                ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490511131)), mode, StringTable.GetString(-490496323));
+                                ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490511131)), mode, StringTable.GetString(-490496323));
                             }
                             else if (items[index].FieldGet(StringTable.GetString(-490511141)) == StringTable.GetString(-490511175) || items[index].FieldGet(StringTable.GetString(-490511141)) == StringTable.GetString(-490511119) || items[index].FieldGet(StringTable.GetString(-490511141)) == StringTable.GetString(-490510582))
                             {
-                                ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490511131)), mode, StringTable.GetString(-490493315));
+                                ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490511131)), mode, StringTable.GetString(-490493315));
                             }
                         }
                         // The type is wrapped in separators before the lookup, so only a whole
@@ -90,15 +90,15 @@ public sealed partial class ReportBuilder
                             // description field does not.
                             if (query.FieldGet(StringTable.GetString(-490479503)).Trim() != string.Empty)
                             {
-                                ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510547)), mode, query.FieldGet(StringTable.GetString(-490510533)));
-                                ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510519)), mode, prefix + query.FieldGet(StringTable.GetString(-490479503)));
-                                ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510521)), mode, prefix + query.FieldGet(StringTable.GetString(-490479473)));
+                                ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510547)), mode, query.FieldGet(StringTable.GetString(-490510533)));
+                                ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510519)), mode, prefix + query.FieldGet(StringTable.GetString(-490479503)));
+                                ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510521)), mode, prefix + query.FieldGet(StringTable.GetString(-490479473)));
                             }
                             if (query.FieldGet(StringTable.GetString(-490510507)).Trim() != string.Empty)
                             {
-                                ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510493)), mode, query.FieldGet(StringTable.GetString(-490510479)));
-                                ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510449)), mode, prefix + query.FieldGet(StringTable.GetString(-490510507)));
-                                ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510435)), mode, prefix + query.FieldGet(StringTable.GetString(-490510421)));
+                                ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510493)), mode, query.FieldGet(StringTable.GetString(-490510479)));
+                                ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510449)), mode, prefix + query.FieldGet(StringTable.GetString(-490510507)));
+                                ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510435)), mode, prefix + query.FieldGet(StringTable.GetString(-490510421)));
                             }
                             if (!StringTable.GetString(-490510407).Contains(StringTable.GetString(-490510571) + items[index].FieldGet(StringTable.GetString(-490526136)) + StringTable.GetString(-490510571)))
                             {
@@ -109,59 +109,59 @@ public sealed partial class ReportBuilder
                                     // here, not the item's.
                                     if (query.FieldGet(StringTable.GetString(-490510372)).Trim() != string.Empty && header.FieldGet(StringTable.GetString(-490526136)) != StringTable.GetString(-490511182))
                                     {
-                                        ApplyNumericOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510358)), mode, query.FieldGetDouble(StringTable.GetString(-490510344)), false);
-                                        ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510346)), mode, prefix + query.FieldGet(StringTable.GetString(-490510372)));
-                                        ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510844)), mode, prefix + query.FieldGet(StringTable.GetString(-490510830)));
+                                        ApplyNumericOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510358)), mode, query.FieldGetDouble(StringTable.GetString(-490510344)), false);
+                                        ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510346)), mode, prefix + query.FieldGet(StringTable.GetString(-490510372)));
+                                        ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510844)), mode, prefix + query.FieldGet(StringTable.GetString(-490510830)));
                                     }
                                     if (query.FieldGet(StringTable.GetString(-490510816)).Trim() != string.Empty && header.FieldGet(StringTable.GetString(-490526136)) != StringTable.GetString(-490511182))
                                     {
-                                        ApplyNumericOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510786)), mode, query.FieldGetDouble(StringTable.GetString(-490510772)), false);
-                                        ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510758)), mode, prefix + query.FieldGet(StringTable.GetString(-490510816)));
-                                        ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510744)), mode, prefix + query.FieldGet(StringTable.GetString(-490510746)));
+                                        ApplyNumericOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510786)), mode, query.FieldGetDouble(StringTable.GetString(-490510772)), false);
+                                        ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510758)), mode, prefix + query.FieldGet(StringTable.GetString(-490510816)));
+                                        ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510744)), mode, prefix + query.FieldGet(StringTable.GetString(-490510746)));
                                     }
                                 }
                                 // From here on the blocks follow the same rule: no lines when the
                                 // code field is blank.
                                 if (query.FieldGet(StringTable.GetString(-490530926)).Trim() != string.Empty)
                                 {
-                                    ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510732)), mode, query.FieldGet(StringTable.GetString(-490531048)));
-                                    ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510718)), mode, prefix + query.FieldGet(StringTable.GetString(-490530926)));
-                                    ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510704)), mode, prefix + query.FieldGet(StringTable.GetString(-490530892)));
+                                    ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510732)), mode, query.FieldGet(StringTable.GetString(-490531048)));
+                                    ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510718)), mode, prefix + query.FieldGet(StringTable.GetString(-490530926)));
+                                    ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510704)), mode, prefix + query.FieldGet(StringTable.GetString(-490530892)));
                                 }
                                 if (query.FieldGet(StringTable.GetString(-490531320)).Trim() != string.Empty)
                                 {
-                                    ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510674)), mode, query.FieldGet(StringTable.GetString(-490530822)));
-                                    ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510660)), mode, prefix + query.FieldGet(StringTable.GetString(-490531320)));
-                                    ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510646)), mode, prefix + query.FieldGet(StringTable.GetString(-490531286)));
+                                    ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510674)), mode, query.FieldGet(StringTable.GetString(-490530822)));
+                                    ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510660)), mode, prefix + query.FieldGet(StringTable.GetString(-490531320)));
+                                    ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510646)), mode, prefix + query.FieldGet(StringTable.GetString(-490531286)));
                                 }
                                 if (query.FieldGet(StringTable.GetString(-490531218)).Trim() != string.Empty)
                                 {
-                                    ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510632)), mode, query.FieldGet(StringTable.GetString(-490531248)));
-                                    ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510634)), mode, prefix + query.FieldGet(StringTable.GetString(-490531218)));
-                                    ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510620)), mode, prefix + query.FieldGet(StringTable.GetString(-490531200)));
+                                    ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510632)), mode, query.FieldGet(StringTable.GetString(-490531248)));
+                                    ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510634)), mode, prefix + query.FieldGet(StringTable.GetString(-490531218)));
+                                    ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510620)), mode, prefix + query.FieldGet(StringTable.GetString(-490531200)));
                                 }
                                 if (query.FieldGet(StringTable.GetString(-490531132)).Trim() != string.Empty)
                                 {
-                                    ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490510606)), mode, query.FieldGet(StringTable.GetString(-490531146)));
-                                    ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512128)), mode, prefix + query.FieldGet(StringTable.GetString(-490531132)));
-                                    ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512098)), mode, prefix + query.FieldGet(StringTable.GetString(-490531098)));
+                                    ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490510606)), mode, query.FieldGet(StringTable.GetString(-490531146)));
+                                    ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512128)), mode, prefix + query.FieldGet(StringTable.GetString(-490531132)));
+                                    ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512098)), mode, prefix + query.FieldGet(StringTable.GetString(-490531098)));
                                 }
                                 if (query.FieldGet(StringTable.GetString(-490532550)).Trim() != string.Empty)
                                 {
-                                    ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512084)), mode, query.FieldGet(StringTable.GetString(-490532564)));
-                                    ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512070)), mode, prefix + query.FieldGet(StringTable.GetString(-490532550)));
-                                    ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512056)), mode, prefix + query.FieldGet(StringTable.GetString(-490532516)));
+                                    ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512084)), mode, query.FieldGet(StringTable.GetString(-490532564)));
+                                    ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512070)), mode, prefix + query.FieldGet(StringTable.GetString(-490532550)));
+                                    ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512056)), mode, prefix + query.FieldGet(StringTable.GetString(-490532516)));
                                 }
                                 if (query.FieldGet(StringTable.GetString(-490532464)).Trim() != string.Empty)
                                 {
-                                    ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512058)), mode, query.FieldGet(StringTable.GetString(-490532478)));
-                                    ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512044)), mode, prefix + query.FieldGet(StringTable.GetString(-490532464)));
-                                    ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512030)), mode, prefix + query.FieldGet(StringTable.GetString(-490532430)));
+                                    ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512058)), mode, query.FieldGet(StringTable.GetString(-490532478)));
+                                    ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512044)), mode, prefix + query.FieldGet(StringTable.GetString(-490532464)));
+                                    ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512030)), mode, prefix + query.FieldGet(StringTable.GetString(-490532430)));
                                 }
                             }
                         }
                         // Written for every item whose query succeeded, whatever its type.
-                        ApplyNumericOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512016)), mode, query.FieldGetDouble(StringTable.GetString(-490511986)), false);
+                        ApplyNumericOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512016)), mode, query.FieldGetDouble(StringTable.GetString(-490511986)), false);
                         if (!StringTable.GetString(-490511972).Contains(StringTable.GetString(-490510571) + items[index].FieldGet(StringTable.GetString(-490526136)) + StringTable.GetString(-490511913)))
                         {
                             // Looks up the amount under the first key suffix, then falls back to
@@ -170,12 +170,12 @@ public sealed partial class ReportBuilder
                             rowIndex = FindKeyIndex(rows, string.Format(keyFormat, entityCode, prefix, groupCode, ids[index], StringTable.GetString(-490479459)));
                             if (rowIndex >= 0)
                             {
-                                amount = rows[rowIndex].nek();
+                                amount = rows[rowIndex].GetDouble();
                             }
                             else
                             {
                                 rowIndex = FindKeyIndex(rows, string.Format(keyFormat, entityCode, prefix, groupCode, ids[index], StringTable.GetString(-490531701)));
-                                if (rowIndex >= 0) { amount = rows[rowIndex].nek(); } else { amount = 0; }
+                                if (rowIndex >= 0) { amount = rows[rowIndex].GetDouble(); } else { amount = 0; }
                             }
                             // A non-empty value from the query is used as the flag line as is.
                             // Only an empty value lets the flag be derived from limitFlag and
@@ -190,25 +190,25 @@ public sealed partial class ReportBuilder
                                     // takes this branch and 100 does not.
                                     if (limitFlag == StringTable.GetString(-490475319) && amount < limit)
                                     {
-                                        ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512342)), mode, StringTable.GetString(-490494205));
+                                        ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512342)), mode, StringTable.GetString(-490494205));
                                     }
                                     else
                                     {
-                                        ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512342)), mode, StringTable.GetString(-490475319));
+                                        ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512342)), mode, StringTable.GetString(-490475319));
                                     }
                                 }
                             }
                             else
                             {
-                                ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512342)), mode, query.FieldGet(StringTable.GetString(-490511889)));
+                                ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512342)), mode, query.FieldGet(StringTable.GetString(-490511889)));
                             }
                         }
                         // The statement period is written only when the query's field equals this
                         // value.
                         if (query.FieldGet(StringTable.GetString(-490532396)) == StringTable.GetString(-490494205))
                         {
-                            ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512328)), mode, numberFormatter.amv(fromDate));
-                            ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512330)), mode, numberFormatter.amv(toDate));
+                            ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512328)), mode, numberFormatter.FormatValue(fromDate));
+                            ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512330)), mode, numberFormatter.FormatValue(toDate));
                         }
                     }
                     // Released whether or not Status was set. The validity date lines below read
@@ -218,13 +218,13 @@ public sealed partial class ReportBuilder
                     // own from and to dates, under different line names.
                     if (items[index].FieldGet(StringTable.GetString(-490532838)) == StringTable.GetString(-490495342))
                     {
-                        ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512316)), mode, numberFormatter.amv(items[index].FieldGetDate(StringTable.GetString(-490474090))));
-                        ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512302)), mode, numberFormatter.amv(items[index].FieldGetDate(StringTable.GetString(-490474076))));
+                        ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512316)), mode, numberFormatter.FormatValue(items[index].FieldGetDate(StringTable.GetString(-490474090))));
+                        ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512302)), mode, numberFormatter.FormatValue(items[index].FieldGetDate(StringTable.GetString(-490474076))));
                     }
                     else if (items[index].FieldGet(StringTable.GetString(-490532838)) == StringTable.GetString(-490527797))
                     {
-                        ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512288)), mode, numberFormatter.amv(items[index].FieldGetDate(StringTable.GetString(-490474090))));
-                        ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512258)), mode, numberFormatter.amv(items[index].FieldGetDate(StringTable.GetString(-490474076))));
+                        ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512288)), mode, numberFormatter.FormatValue(items[index].FieldGetDate(StringTable.GetString(-490474090))));
+                        ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512258)), mode, numberFormatter.FormatValue(items[index].FieldGetDate(StringTable.GetString(-490474076))));
                     }
                 }
             }
@@ -243,7 +243,7 @@ public sealed partial class ReportBuilder
             // codes, ids and items must each hold at least four entries. The type must parse to
             // 46, the code must be non-empty and not one of the two excluded values, and the
             // numeric field must parse above zero.
-            if (codes[index] != string.Empty && numberFormatter.nbc(items[index].FieldGet(StringTable.GetString(-490526136))) == 46 && items[index].FieldGet(StringTable.GetString(-490526136)) != StringTable.GetString(-490511229) && codes[index] != StringTable.GetString(-490494147) && codes[index] != StringTable.GetString(-490496018) && numberFormatter.nbc(items[index].FieldGet(StringTable.GetString(-490534355))) > 0)
+            if (codes[index] != string.Empty && numberFormatter.ParseInt(items[index].FieldGet(StringTable.GetString(-490526136))) == 46 && items[index].FieldGet(StringTable.GetString(-490526136)) != StringTable.GetString(-490511229) && codes[index] != StringTable.GetString(-490494147) && codes[index] != StringTable.GetString(-490496018) && numberFormatter.ParseInt(items[index].FieldGet(StringTable.GetString(-490534355))) > 0)
             {
                 string format;
                 // keyFormat receives entityCode, prefix, groupCode, the item id and a suffix as
@@ -258,8 +258,8 @@ public sealed partial class ReportBuilder
                 {
                     counter++;
                     format = StringTable.GetString(-490512238);
-                    string title = string.Format(format, numberFormatter.amr(counter, 4), string.Empty);
-                    FillDetails(title, lines, items[index], firstColumn, secondColumn, numberFormatter.amq(counter, 0));
+                    string title = string.Format(format, numberFormatter.PadNumber(counter, 4), string.Empty);
+                    FillDetails(title, lines, items[index], firstColumn, secondColumn, numberFormatter.FormatNumber(counter, 0));
                     if (codes[index] != StringTable.GetString(-490496018))
                     {
                         // rowIndex is reused for every lookup. Each test below depends on the
@@ -267,14 +267,14 @@ public sealed partial class ReportBuilder
                         rowIndex = FindKeyIndex(rows, string.Format(keyFormat, entityCode, prefix, groupCode, ids[index], StringTable.GetString(-490496084)));
                         if (rowIndex >= 0)
                         {
-                            ApplyNumericOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512223)), mode, rows[rowIndex].nek(), false);
-                            ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512193)), mode, rows[rowIndex].nel());
-                            ApplyNumericOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512179)), mode, rows[rowIndex].nek(), false);
-                            if (numberFormatter.nbc(items[index].FieldGet(StringTable.GetString(-490526136))) == 46)
+                            ApplyNumericOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512223)), mode, rows[rowIndex].GetDouble(), false);
+                            ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512193)), mode, rows[rowIndex].GetLabel());
+                            ApplyNumericOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512179)), mode, rows[rowIndex].GetDouble(), false);
+                            if (numberFormatter.ParseInt(items[index].FieldGet(StringTable.GetString(-490526136))) == 46)
                             {
                                 // Adds into a fixed total line shared by all items, so the totals
                                 // sum across the four slots.
-                                ApplyNumericOperation(totalLines, StringTable.GetString(-490512165), totalMode, rows[rowIndex].nek(), false);
+                                ApplyNumericOperation(totalLines, StringTable.GetString(-490512165), totalMode, rows[rowIndex].GetDouble(), false);
                             }
                         }
                         // Runs only when the row from the lookup above exists. The second lookup
@@ -284,19 +284,19 @@ public sealed partial class ReportBuilder
                             rowIndex = FindKeyIndex(rows, string.Format(keyFormat, entityCode, prefix, groupCode, ids[index], StringTable.GetString(-490512249)));
                             if (rowIndex >= 0)
                             {
-                                ApplyNumericOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512145)), mode, rows[rowIndex].nek(), false);
+                                ApplyNumericOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512145)), mode, rows[rowIndex].GetDouble(), false);
                             }
                         }
                         // This lookup resets rowIndex, so a missing row above does not affect it.
                         rowIndex = FindKeyIndex(rows, string.Format(keyFormat, entityCode, prefix, groupCode, ids[index], StringTable.GetString(-490496089)));
                         if (rowIndex >= 0)
                         {
-                            ApplyNumericOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490512131)), mode, rows[rowIndex].nek(), false);
-                            ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490511605)), mode, rows[rowIndex].nel());
-                            ApplyNumericOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490511591)), mode, rows[rowIndex].nek(), false);
-                            if (numberFormatter.nbc(items[index].FieldGet(StringTable.GetString(-490526136))) == 46)
+                            ApplyNumericOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490512131)), mode, rows[rowIndex].GetDouble(), false);
+                            ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490511605)), mode, rows[rowIndex].GetLabel());
+                            ApplyNumericOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490511591)), mode, rows[rowIndex].GetDouble(), false);
+                            if (numberFormatter.ParseInt(items[index].FieldGet(StringTable.GetString(-490526136))) == 46)
                             {
-                                ApplyNumericOperation(totalLines, StringTable.GetString(-490511593), totalMode, rows[rowIndex].nek(), false);
+                                ApplyNumericOperation(totalLines, StringTable.GetString(-490511593), totalMode, rows[rowIndex].GetDouble(), false);
                             }
                         }
                         // Runs only when the row found by the lookup above exists.
@@ -305,7 +305,7 @@ public sealed partial class ReportBuilder
                             rowIndex = FindKeyIndex(rows, string.Format(keyFormat, entityCode, prefix, groupCode, ids[index], StringTable.GetString(-490512249)));
                             if (rowIndex >= 0)
                             {
-                                ApplyNumericOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490511557)), mode, rows[rowIndex].nek(), false);
+                                ApplyNumericOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490511557)), mode, rows[rowIndex].GetDouble(), false);
                             }
                         }
                         // The second type field is checked against a delimited list with
@@ -316,22 +316,22 @@ public sealed partial class ReportBuilder
                             rowIndex = FindKeyIndex(rows, string.Format(keyFormat, entityCode, prefix, groupCode, ids[index], StringTable.GetString(-490479459)));
                             if (rowIndex >= 0)
                             {
-                                ApplyNumericOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490511526)), mode, rows[rowIndex].nek(), false);
+                                ApplyNumericOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490511526)), mode, rows[rowIndex].GetDouble(), false);
                                 rowIndex = FindKeyIndex(rows, string.Format(keyFormat, entityCode, prefix, groupCode, ids[index], StringTable.GetString(-490479448)));
                                 if (rowIndex >= 0)
                                 {
-                                    ApplyNumericOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490511512)), mode, rows[rowIndex].nek(), false);
+                                    ApplyNumericOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490511512)), mode, rows[rowIndex].GetDouble(), false);
                                     // Applies the second row's amount to the same line as the
                                     // first amount, but with altMode instead of mode.
-                                    ApplyNumericOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490511526)), altMode, rows[rowIndex].nek(), false);
+                                    ApplyNumericOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490511526)), altMode, rows[rowIndex].GetDouble(), false);
                                 }
                             }
                             else
                             {
                                 // Without the first row, both lines are still written, as zeros
                                 // with the flag set to true.
-                                ApplyNumericOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490511526)), mode, 0, true);
-                                ApplyNumericOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490511514)), mode, 0, true);
+                                ApplyNumericOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490511526)), mode, 0, true);
+                                ApplyNumericOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490511514)), mode, 0, true);
                             }
                         }
                         else
@@ -339,19 +339,19 @@ public sealed partial class ReportBuilder
                             rowIndex = FindKeyIndex(rows, string.Format(keyFormat, entityCode, prefix, groupCode, ids[index], StringTable.GetString(-490479459)));
                             if (rowIndex >= 0)
                             {
-                                ApplyNumericOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490511500)), mode, rows[rowIndex].nek(), false);
+                                ApplyNumericOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490511500)), mode, rows[rowIndex].GetDouble(), false);
                             }
                         }
                         rowIndex = FindKeyIndex(rows, string.Format(keyFormat, entityCode, prefix, groupCode, ids[index], StringTable.GetString(-490496122)));
                         if (rowIndex >= 0)
                         {
-                            ApplyNumericOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490511514)), mode, rows[rowIndex].nek(), true);
-                            ApplyOperation(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490511486)), mode, rows[rowIndex].nel());
+                            ApplyNumericOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490511514)), mode, rows[rowIndex].GetDouble(), true);
+                            ApplyOperation(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490511486)), mode, rows[rowIndex].GetLabel());
                             if (!StringTable.GetString(-490511472).Contains(StringTable.GetString(-490510571) + items[index].FieldGet(StringTable.GetString(-490526136)) + StringTable.GetString(-490510571)))
                             {
                                 // Listed types keep this amount out of the shared total but still
                                 // show it on their own lines.
-                                ApplyNumericOperation(totalLines, StringTable.GetString(-490511430), totalMode, rows[rowIndex].nek(), false);
+                                ApplyNumericOperation(totalLines, StringTable.GetString(-490511430), totalMode, rows[rowIndex].GetDouble(), false);
                             }
                         }
                         // Runs only if the first row exists, so items without it keep this line
@@ -359,7 +359,7 @@ public sealed partial class ReportBuilder
                         rowIndex = FindKeyIndex(rows, string.Format(keyFormat, entityCode, prefix, groupCode, ids[index], StringTable.GetString(-490479459)));
                         if (rowIndex >= 0)
                         {
-                            ClearIfZero(lines, string.Format(format, numberFormatter.amr(counter, 4), StringTable.GetString(-490511410)));
+                            ClearIfZero(lines, string.Format(format, numberFormatter.PadNumber(counter, 4), StringTable.GetString(-490511410)));
                         }
                     }
                 }

@@ -21,7 +21,7 @@ public sealed partial class ReportBuilder
 		MyQuery query;
 		// The configured value is a percentage, so 15 becomes a rate of 0.15 and a valueC of 200
 		// adds a surcharge of 30.
-		double rate = numberFormatter.nbd(configReader.njj("¤TA", null)) / 100.0;
+		double rate = numberFormatter.ParseDouble(configReader.ReadSetting("¤TA", null)) / 100.0;
 		MyConnect target = connection;
 		string name = "¤A]";
 		// scopeList, fromList and toList all refer to this one list, so the parameters go in as
@@ -29,18 +29,18 @@ public sealed partial class ReportBuilder
 		System.Collections.Generic.List<QueryParameter> list = new System.Collections.Generic.List<QueryParameter>();
 		System.Collections.Generic.List<QueryParameter> scopeList = list;
 		QueryParameter scopeParameter = new QueryParameter();
-		scopeParameter.qd("¤BY");
-		scopeParameter.qe(scope);
+		scopeParameter.SetName("¤BY");
+		scopeParameter.SetValue(scope);
 		scopeList.Add(scopeParameter);
 		System.Collections.Generic.List<QueryParameter> fromList = list;
 		QueryParameter fromParameter = new QueryParameter();
-		fromParameter.qd("¤BB");
-		fromParameter.qe(fromValue);
+		fromParameter.SetName("¤BB");
+		fromParameter.SetValue(fromValue);
 		fromList.Add(fromParameter);
 		System.Collections.Generic.List<QueryParameter> toList = list;
 		QueryParameter toParameter = new QueryParameter();
-		toParameter.qd("¤BE");
-		toParameter.qe(toValue);
+		toParameter.SetName("¤BE");
+		toParameter.SetValue(toValue);
 		toList.Add(toParameter);
 		query = target.AddQuery(name, list, true);
 		// When this query fails, firstSum stays 0 and the third row shows zero instead of the
@@ -85,10 +85,10 @@ public sealed partial class ReportBuilder
 		}
 		// Every value goes through the same formatter call with the same second argument, so all
 		// four rows are formatted alike.
-		writer.byz(rows, new ReportRow(groupName, sectionName, firstLabel, numberFormatter.amq(valueB, 0), null));
-		writer.byz(rows, new ReportRow(groupName, sectionName, secondLabel, numberFormatter.amq(weightedValue, 0), null));
-		writer.byz(rows, new ReportRow(groupName, sectionName, thirdLabel, numberFormatter.amq(firstSum, 0), null));
-		writer.byz(rows, new ReportRow(groupName, sectionName, fourthLabel, numberFormatter.amq(secondSum, 0), null));
+		writer.AddNode(rows, new ReportRow(groupName, sectionName, firstLabel, numberFormatter.FormatNumber(valueB, 0), null));
+		writer.AddNode(rows, new ReportRow(groupName, sectionName, secondLabel, numberFormatter.FormatNumber(weightedValue, 0), null));
+		writer.AddNode(rows, new ReportRow(groupName, sectionName, thirdLabel, numberFormatter.FormatNumber(firstSum, 0), null));
+		writer.AddNode(rows, new ReportRow(groupName, sectionName, fourthLabel, numberFormatter.FormatNumber(secondSum, 0), null));
 		// The query is freed after the rows are written, and whether or not it succeeded.
 		connection.FreeQuery(query);
 	}
@@ -113,18 +113,18 @@ public sealed partial class ReportBuilder
 			list.Clear();
 			System.Collections.Generic.List<QueryParameter> scopeList = list;
 			QueryParameter scopeParameter = new QueryParameter();
-			scopeParameter.qd("¤BY");
-			scopeParameter.qe(scope);
+			scopeParameter.SetName("¤BY");
+			scopeParameter.SetValue(scope);
 			scopeList.Add(scopeParameter);
 			System.Collections.Generic.List<QueryParameter> fromList = list;
 			QueryParameter fromParameter = new QueryParameter();
-			fromParameter.qd("¤BB");
-			fromParameter.qe(fromValue);
+			fromParameter.SetName("¤BB");
+			fromParameter.SetValue(fromValue);
 			fromList.Add(fromParameter);
 			System.Collections.Generic.List<QueryParameter> keyList = list;
 			QueryParameter keyParameter = new QueryParameter();
-			keyParameter.qd("¤BC");
-			keyParameter.qe(key);
+			keyParameter.SetName("¤BC");
+			keyParameter.SetValue(key);
 			keyList.Add(keyParameter);
 			// status holds the query name passed to AddQuery, not a result state.
 			status = error;
@@ -134,23 +134,23 @@ public sealed partial class ReportBuilder
 			status = name;
 			System.Collections.Generic.List<QueryParameter> scopeList = list;
 			QueryParameter scopeParameter = new QueryParameter();
-			scopeParameter.qd("¤BY");
-			scopeParameter.qe(scope);
+			scopeParameter.SetName("¤BY");
+			scopeParameter.SetValue(scope);
 			scopeList.Add(scopeParameter);
 			System.Collections.Generic.List<QueryParameter> fromList = list;
 			QueryParameter fromParameter = new QueryParameter();
-			fromParameter.qd("¤BB");
-			fromParameter.qe(fromValue);
+			fromParameter.SetName("¤BB");
+			fromParameter.SetValue(fromValue);
 			fromList.Add(fromParameter);
 			System.Collections.Generic.List<QueryParameter> toList = list;
 			QueryParameter toParameter = new QueryParameter();
-			toParameter.qd("¤BE");
-			toParameter.qe(toValue);
+			toParameter.SetName("¤BE");
+			toParameter.SetValue(toValue);
 			toList.Add(toParameter);
 			System.Collections.Generic.List<QueryParameter> keyList = list;
 			QueryParameter keyParameter = new QueryParameter();
-			keyParameter.qd("¤BC");
-			keyParameter.qe(key);
+			keyParameter.SetName("¤BC");
+			keyParameter.SetValue(key);
 			keyList.Add(keyParameter);
 		}
 		// Parameters are sent as scope, from, to if present, then key.
@@ -192,18 +192,18 @@ public sealed partial class ReportBuilder
 			list.Clear();
 			System.Collections.Generic.List<QueryParameter> scopeList = list;
 			QueryParameter scopeParameter = new QueryParameter();
-			scopeParameter.qd("¤BY");
-			scopeParameter.qe(scope);
+			scopeParameter.SetName("¤BY");
+			scopeParameter.SetValue(scope);
 			scopeList.Add(scopeParameter);
 			System.Collections.Generic.List<QueryParameter> fromList = list;
 			QueryParameter fromParameter = new QueryParameter();
-			fromParameter.qd("¤BB");
-			fromParameter.qe(fromValue);
+			fromParameter.SetName("¤BB");
+			fromParameter.SetValue(fromValue);
 			fromList.Add(fromParameter);
 			System.Collections.Generic.List<QueryParameter> keyList = list;
 			QueryParameter keyParameter = new QueryParameter();
-			keyParameter.qd("¤BC");
-			keyParameter.qe(key);
+			keyParameter.SetName("¤BC");
+			keyParameter.SetValue(key);
 			keyList.Add(keyParameter);
 			status = name;
 		}
@@ -212,23 +212,23 @@ public sealed partial class ReportBuilder
 			status = error;
 			System.Collections.Generic.List<QueryParameter> scopeList = list;
 			QueryParameter scopeParameter = new QueryParameter();
-			scopeParameter.qd("¤BY");
-			scopeParameter.qe(scope);
+			scopeParameter.SetName("¤BY");
+			scopeParameter.SetValue(scope);
 			scopeList.Add(scopeParameter);
 			System.Collections.Generic.List<QueryParameter> fromList = list;
 			QueryParameter fromParameter = new QueryParameter();
-			fromParameter.qd("¤BB");
-			fromParameter.qe(fromValue);
+			fromParameter.SetName("¤BB");
+			fromParameter.SetValue(fromValue);
 			fromList.Add(fromParameter);
 			System.Collections.Generic.List<QueryParameter> toList = list;
 			QueryParameter toParameter = new QueryParameter();
-			toParameter.qd("¤BE");
-			toParameter.qe(toValue);
+			toParameter.SetName("¤BE");
+			toParameter.SetValue(toValue);
 			toList.Add(toParameter);
 			System.Collections.Generic.List<QueryParameter> keyList = list;
 			QueryParameter keyParameter = new QueryParameter();
-			keyParameter.qd("¤BC");
-			keyParameter.qe(key);
+			keyParameter.SetName("¤BC");
+			keyParameter.SetValue(key);
 			keyList.Add(keyParameter);
 		}
 		myQuery = connection.AddQuery(status, list, true);
@@ -271,18 +271,18 @@ public sealed partial class ReportBuilder
 			list.Clear();
 			System.Collections.Generic.List<QueryParameter> scopeList = list;
 			QueryParameter scopeParameter = new QueryParameter();
-			scopeParameter.qd("¤BY");
-			scopeParameter.qe(scope);
+			scopeParameter.SetName("¤BY");
+			scopeParameter.SetValue(scope);
 			scopeList.Add(scopeParameter);
 			System.Collections.Generic.List<QueryParameter> fromList = list;
 			QueryParameter fromParameter = new QueryParameter();
-			fromParameter.qd("¤BB");
-			fromParameter.qe(fromValue);
+			fromParameter.SetName("¤BB");
+			fromParameter.SetValue(fromValue);
 			fromList.Add(fromParameter);
 			System.Collections.Generic.List<QueryParameter> keyList = list;
 			QueryParameter keyParameter = new QueryParameter();
-			keyParameter.qd("¤BC");
-			keyParameter.qe(key);
+			keyParameter.SetName("¤BC");
+			keyParameter.SetValue(key);
 			keyList.Add(keyParameter);
 			status = name;
 		}
@@ -291,23 +291,23 @@ public sealed partial class ReportBuilder
 			list.Clear();
 			System.Collections.Generic.List<QueryParameter> scopeList = list;
 			QueryParameter scopeParameter = new QueryParameter();
-			scopeParameter.qd("¤BY");
-			scopeParameter.qe(scope);
+			scopeParameter.SetName("¤BY");
+			scopeParameter.SetValue(scope);
 			scopeList.Add(scopeParameter);
 			System.Collections.Generic.List<QueryParameter> fromList = list;
 			QueryParameter fromParameter = new QueryParameter();
-			fromParameter.qd("¤BB");
-			fromParameter.qe(fromValue);
+			fromParameter.SetName("¤BB");
+			fromParameter.SetValue(fromValue);
 			fromList.Add(fromParameter);
 			System.Collections.Generic.List<QueryParameter> toList = list;
 			QueryParameter toParameter = new QueryParameter();
-			toParameter.qd("¤BE");
-			toParameter.qe(toValue);
+			toParameter.SetName("¤BE");
+			toParameter.SetValue(toValue);
 			toList.Add(toParameter);
 			System.Collections.Generic.List<QueryParameter> keyList = list;
 			QueryParameter keyParameter = new QueryParameter();
-			keyParameter.qd("¤BC");
-			keyParameter.qe(key);
+			keyParameter.SetName("¤BC");
+			keyParameter.SetValue(key);
 			keyList.Add(keyParameter);
 			status = error;
 		}

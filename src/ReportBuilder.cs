@@ -13,7 +13,7 @@ public sealed partial class ReportBuilder
 	private readonly MyConnect connection = (MyConnect)NumberFormatter.Resolve(StringTable.GetString(-490489048));
 	private readonly LookupKey messages = new LookupKey((string)NumberFormatter.Resolve(StringTable.GetString(-490489032)));
 	private readonly NumberFormatter numberFormatter = new NumberFormatter();
-	private readonly ConfigReader2 configReader = new ConfigReader2();
+	private readonly ConfigReader configReader = new ConfigReader();
 
 	public ReportBuilder()
 	{

@@ -8,7 +8,7 @@ namespace Shared
 	/// Reads settings from the settings table, and single columns of other tables, through the
 	/// connection the host program handed in.
 	/// </summary>
-	public class ConfigReader2
+	public class ConfigReader
 	{
 		/// <summary>
 		/// The setting's value, "" when there is none; read inside the transaction when one is
@@ -30,11 +30,7 @@ namespace Shared
 
 		public string Lookup(string name, object first, object second, ConfigSection transaction) => ReadSetting(name, transaction);
 
-		public string clv(string name, object first, object second, ConfigSection transaction) => ReadSetting(name, transaction);
-
 		public string GetValue(string name, ConfigSection transaction) => ReadSetting(name, transaction);
-
-		public string njj(string name, ConfigSection transaction) => ReadSetting(name, transaction);
 
 		public string Lookup(ConfigSection transaction, string name, object other) => ReadSetting(name, transaction);
 
@@ -53,8 +49,6 @@ namespace Shared
 			query.FreeQuery();
 			return value;
 		}
-
-		public string clv(string table, string keyField, string keyValue, string resultField, ConfigSection transaction) => Lookup(table, keyField, keyValue, resultField, transaction);
 
 		/// <summary>
 		/// The ids of the checked items, joined with commas.

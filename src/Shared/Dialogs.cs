@@ -25,8 +25,6 @@ namespace Shared
 
 		public static void Show(Window owner, string title, string text, MessageKind kind) => ShowMessage(owner, title, text, kind);
 
-		public static void axu(Window owner, string title, string text, MessageKind kind) => ShowMessage(owner, title, text, kind);
-
 		/// <summary>
 		/// Asks a Yes/No question; true on Yes.
 		/// </summary>

@@ -31,8 +31,6 @@ namespace Shared
 		public static bool Ensure(string filePath) => EnsureDirectory(filePath);
 
 		public static bool CreateFor(string filePath) => EnsureDirectory(filePath);
-
-		public static bool bdm(string filePath) => EnsureDirectory(filePath);
 	}
 
 	/// <summary>

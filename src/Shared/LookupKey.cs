@@ -45,7 +45,5 @@ namespace Shared
 		{
 			return new LookupKey((string)NumberFormatter.Resolve(StringTable.GetString(-490489032))).Translate(key);
 		}
-
-		public static string clo(string key) => Get(key);
 	}
 }

@@ -23,8 +23,6 @@ namespace Shared
 			return AppDomain.CurrentDomain.GetData(name);
 		}
 
-		public static object nas(string name) => Resolve(name);
-
 		/// <summary>
 		/// The number in the text, or 0 for empty or bad text.
 		/// </summary>
@@ -32,8 +30,6 @@ namespace Shared
 		{
 			return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double value) ? value : 0;
 		}
-
-		public double nbd(string text) => ParseDouble(text);
 
 		public double ToDouble(string text) => ParseDouble(text);
 
@@ -45,8 +41,6 @@ namespace Shared
 		{
 			return int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int value) ? value : 0;
 		}
-
-		public int nbc(string text) => ParseInt(text);
 
 		public int ToInt(string text) => ParseInt(text);
 
@@ -63,8 +57,6 @@ namespace Shared
 			return value.ToString(CultureInfo.InvariantCulture);
 		}
 
-		public string amq(double value, int decimals) => FormatNumber(value, decimals);
-
 		/// <summary>
 		/// The value padded with zeros to this width.
 		/// </summary>
@@ -72,8 +64,6 @@ namespace Shared
 		{
 			return value.ToString("D" + width, CultureInfo.InvariantCulture);
 		}
-
-		public string amr(int value, int width) => PadNumber(value, width);
 
 		/// <summary>
 		/// The date as yyyy-MM-dd; year 1, the empty date, gives "".
@@ -90,10 +80,6 @@ namespace Shared
 		{
 			return new string((text ?? string.Empty).Where(c => c >= ' ' && FileNameInvalid.IndexOf(c) < 0).ToArray());
 		}
-
-		public string amv(DateTime date) => FormatValue(date);
-
-		public string amv(string text) => FormatValue(text);
 
 		public string FormatDate(DateTime date) => FormatValue(date);
 
@@ -115,8 +101,6 @@ namespace Shared
 			return date.ToString(DateFormat, CultureInfo.InvariantCulture);
 		}
 
-		public string amu(DateTime date) => FormatSqlDate(date);
-
 		public bool IsValidDate(DateTime date)
 		{
 			return date.Year != 1;
@@ -128,14 +112,9 @@ namespace Shared
 		}
 
 		/// <summary>
-		/// The text of an editable date box.
-		/// </summary>
-		public string amt(DateTime date) => FormatValue(date);
-
-		/// <summary>
 		/// The number typed in a box, as the text a numeric column takes.
 		/// </summary>
-		public string nbp(string text)
+		public string ToNumberText(string text)
 		{
 			return ParseDouble(text).ToString(CultureInfo.InvariantCulture);
 		}

@@ -21,8 +21,4 @@ public class QueryParameter
 	{
 		Value = value;
 	}
-
-	public void qd(string name) => SetName(name);
-
-	public void qe(string value) => SetValue(value);
 }

@@ -19,14 +19,6 @@ public class ReportLine
 	{
 		Value = value;
 	}
-
-	public string bvd() => Section;
-
-	public string bve() => GetKey();
-
-	public string bvf() => GetValue();
-
-	public bool ngx() => IsActive;
 }
 
 /// <summary>
@@ -56,13 +48,9 @@ public class ResultRow
 
 	public string GetText() => GetLabel();
 
-	public string nel() => GetLabel();
-
 	// GetDouble is the row's total; quantity and extra are added together, tax is the deduction,
 	// amount the rate and gross the percent field.
 	public double GetDouble() => Total;
-
-	public double nek() => GetDouble();
 
 	public double GetQuantity() => Minimum;
 

@@ -52,9 +52,6 @@ namespace Shared
 			this.value = value;
 		}
 
-		public string cvx() => GetValue();
-
-		public void nku(string value) => SetValue(value);
 	}
 
 	/// <summary>
@@ -73,10 +70,6 @@ namespace Shared
 			prolog.Add(line);
 		}
 
-		public void bza(string line) => Begin(line);
-
-		public void byz(string line) => Begin(line);
-
 		public void Write(string line) => Begin(line);
 
 		public void AddDeclaration(string line) => Begin(line);
@@ -94,8 +87,6 @@ namespace Shared
 			(parent ?? top).Add(row);
 			return row.Children;
 		}
-
-		public List<ReportRow> byz(List<ReportRow> parent, ReportRow row) => AddNode(parent, row);
 
 		public List<ReportRow> Write(List<ReportRow> parent, ReportRow row) => AddNode(parent, row);
 
@@ -140,8 +131,6 @@ namespace Shared
 				return false;
 			}
 		}
-
-		public bool byz(string file, bool indent) => SaveToFile(file, indent);
 
 		public bool Write(string file, bool indent) => SaveToFile(file, indent);
 

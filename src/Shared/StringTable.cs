@@ -13,6 +13,4 @@ public static class StringTable
 	}
 
 	public static string Get(int id) => GetString(id);
-
-	public static string ckg(int id) => GetString(id);
 }

@@ -7,8 +7,8 @@ namespace App.Tests
 {
 	public class RecordEditorTests
 	{
-		private readonly string table = StringTable.ckg(-490480522);
-		private readonly string key = StringTable.ckg(-490498431);
+		private readonly string table = StringTable.GetString(-490480522);
+		private readonly string key = StringTable.GetString(-490498431);
 
 		public RecordEditorTests()
 		{
@@ -22,31 +22,31 @@ namespace App.Tests
 		public void LoadsTheRecordByItsKey()
 		{
 			QueryHelper helper = new QueryHelper();
-			MyQuery record = helper.clx("k2", null);
+			MyQuery record = helper.ReadRecord("k2", null);
 			Assert.True(record.Status);
 			Assert.Equal("second", record.FieldGet("description"));
-			Assert.False(helper.clx("unknown", null).Status);
+			Assert.False(helper.ReadRecord("unknown", null).Status);
 		}
 
 		[Fact]
 		public void ColumnLookupGivesTheMatchingRowOrEmpty()
 		{
 			QueryHelper helper = new QueryHelper();
-			Assert.Equal("first", helper.clv(table, key, "k1", "description", null));
-			Assert.Equal(string.Empty, helper.clv(table, key, "k9", "description", null));
+			Assert.Equal("first", helper.Lookup(table, key, "k1", "description", null));
+			Assert.Equal(string.Empty, helper.Lookup(table, key, "k9", "description", null));
 		}
 
 		[Fact]
 		public void LookupServiceFindsTheValueInTheTable()
 		{
 			QueryParameter field = new QueryParameter();
-			field.qd(key);
-			field.qe(string.Empty);
+			field.SetName(key);
+			field.SetValue(string.Empty);
 			List<QueryParameter> fields = new List<QueryParameter> { field };
 			string text;
-			Assert.True(new LookupService().agi(null, "code", "k2", 4, LookupKind.bmt, table, fields, "description", out text));
+			Assert.True(new LookupService().Lookup(null, "code", "k2", 4, LookupKind.Code, table, fields, "description", out text));
 			Assert.Equal("second", text);
-			Assert.False(new LookupService().agi(null, "code", "k7", 4, LookupKind.bmt, table, fields, "description", out text));
+			Assert.False(new LookupService().Lookup(null, "code", "k7", 4, LookupKind.Code, table, fields, "description", out text));
 			Assert.Equal(string.Empty, text);
 		}
 	}

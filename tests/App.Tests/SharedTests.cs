@@ -60,7 +60,7 @@ namespace App.Tests
 		[Fact]
 		public void SettingsReadFromTheTableAndInsideATransaction()
 		{
-			ConfigReader2 reader = new ConfigReader2();
+			ConfigReader reader = new ConfigReader();
 			Assert.Equal("23", reader.ReadSetting("rate", null));
 			Assert.Equal(string.Empty, reader.ReadSetting("missing", null));
 			ConfigSection transaction = connection.BeginTransaction();
@@ -79,7 +79,7 @@ namespace App.Tests
 				new SelectableItem { Id = "2" },
 				new SelectableItem { Id = "3", Checked = true },
 			};
-			Assert.Equal("1,3", new ConfigReader2().ReadValue(items));
+			Assert.Equal("1,3", new ConfigReader().ReadValue(items));
 		}
 
 		[Fact]

@@ -15,24 +15,21 @@ namespace App.RecordEditor {
 
     public delegate bool KeyHandler();
 
-    /// <summary>
-    /// bmd inserts the record, bmt updates it.
-    /// </summary>
     public enum EditMode {
-        bmd,
-        bmt,
+        Insert,
+        Update,
     }
 
     /// <summary>
-    /// A key of a field's input (bao) and, optionally, a button (baq) that run a handler (bap).
+    /// A key of a field's input and, optionally, a button that run a handler.
     /// </summary>
     public class ColumnBinding {
 
-        public Key bao { get; set; }
+        public Key Key { get; set; }
 
-        public KeyHandler bap { get; set; }
+        public KeyHandler Handler { get; set; }
 
-        public Button baq { get; set; }
+        public Button Button { get; set; }
     }
 
     /// <summary>
@@ -49,8 +46,8 @@ namespace App.RecordEditor {
     }
 
     /// <summary>
-    /// Binds the columns of a record to the inputs of an editor window: bms is the table, bnk the
-    /// edit mode, bni the fields; bnm() wires them once every field is added.
+    /// Binds the columns of a record to the inputs of an editor window; Bind() wires them once
+    /// every field is added.
     /// </summary>
     public class FormBinder {
 
@@ -61,81 +58,81 @@ namespace App.RecordEditor {
         /// </summary>
         private FieldBinding current;
 
-        public string bms { get; set; }
+        public string TableName { get; set; }
 
-        public Window bnb { get; set; }
+        public Window Window { get; set; }
 
-        public RefreshAction bnf { get; set; }
+        public RefreshAction RefreshAction { get; set; }
 
-        public SaveAction bne { get; set; }
+        public SaveAction SaveAction { get; set; }
 
-        public ItemListControl bng { get; set; }
+        public ItemListControl ItemList { get; set; }
 
-        public Button bnh { get; set; }
+        public Button SaveButton { get; set; }
 
-        public EditMode bnk { get; set; }
+        public EditMode Mode { get; set; }
 
-        public List<FieldBinding> bni { get; } = new List<FieldBinding>();
+        public List<FieldBinding> Fields { get; } = new List<FieldBinding>();
 
-        public FieldBinding bnm(string column, string value, FieldDelegate check, TextBlock label, TextBox input, List<ColumnBinding> keys) {
+        public FieldBinding CreateField(string column, string value, FieldDelegate check, TextBlock label, TextBox input, List<ColumnBinding> keys) {
             return new FieldBinding { Column = column, Value = value, Check = check, Label = label, Input = input, Keys = keys ?? new List<ColumnBinding>() };
         }
 
-        public FieldBinding bnm(string column, double value, FieldDelegate check, TextBlock label, TextBox input, List<ColumnBinding> keys) {
-            return this.bnm(column, value.ToString(CultureInfo.InvariantCulture), check, label, input, keys);
+        public FieldBinding CreateField(string column, double value, FieldDelegate check, TextBlock label, TextBox input, List<ColumnBinding> keys) {
+            return this.CreateField(column, value.ToString(CultureInfo.InvariantCulture), check, label, input, keys);
         }
 
         /// <summary>
         /// Shows the fields, wires their keys, buttons and checks and the save button, then fills
         /// the descriptions once.
         /// </summary>
-        public void bnm() {
-            foreach (FieldBinding field in this.bni) {
+        public void Bind() {
+            foreach (FieldBinding field in this.Fields) {
                 field.Input.Text = field.Value;
                 field.Label.Text = Shared.Localizer.Get(field.Column);
                 field.Input.LostFocus += (sender, e) => this.Run(field, field.Check.Invoke);
                 foreach (ColumnBinding binding in field.Keys) {
                     field.Input.KeyDown += (sender, e) => {
-                        if (e.Key == binding.bao) {
+                        if (e.Key == binding.Key) {
                             e.Handled = true;
-                            this.Run(field, binding.bap.Invoke);
+                            this.Run(field, binding.Handler.Invoke);
                         }
                     };
-                    if (binding.baq != null) {
-                        binding.baq.Click += (sender, e) => this.Run(field, binding.bap.Invoke);
+                    if (binding.Button != null) {
+                        binding.Button.Click += (sender, e) => this.Run(field, binding.Handler.Invoke);
                     }
                 }
             }
-            this.bnh.Click += (sender, e) => this.Save();
-            this.bnf();
+            this.SaveButton.Click += (sender, e) => this.Save();
+            this.RefreshAction();
         }
 
         /// <summary>
         /// The current text of the column's input.
         /// </summary>
-        public string bnn(string column) {
-            return this.bni.First(field => field.Column == column).Input.Text;
+        public string GetInputText(string column) {
+            return this.Fields.First(field => field.Column == column).Input.Text;
         }
 
         /// <summary>
         /// The default check: any value passes.
         /// </summary>
-        public bool bns() {
+        public bool AcceptAny() {
             return true;
         }
 
         /// <summary>
         /// The date check: the field is empty or holds a date.
         /// </summary>
-        public bool bno() {
+        public bool CheckDate() {
             return this.current.Input.Text == string.Empty || this.formatter.ParseDate(this.current.Input.Text).Year != 1;
         }
 
         /// <summary>
         /// F1 on a date field puts today's date in it.
         /// </summary>
-        public bool nfd() {
-            this.current.Input.Text = this.formatter.amt(System.DateTime.Today);
+        public bool SetToday() {
+            this.current.Input.Text = this.formatter.FormatValue(System.DateTime.Today);
             return true;
         }
 
@@ -147,10 +144,10 @@ namespace App.RecordEditor {
         // Every check runs, so each one refreshes what it shows; the labels of the fields that
         // fail are listed, and the window closes only after a successful save.
         private void Save() {
-            List<string> failed = this.bni.Where(field => !this.Run(field, field.Check.Invoke)).Select(field => field.Label.Text).ToList();
-            this.bng.ItemsSource = failed;
-            if (failed.Count == 0 && this.bne()) {
-                this.bnb.Close();
+            List<string> failed = this.Fields.Where(field => !this.Run(field, field.Check.Invoke)).Select(field => field.Label.Text).ToList();
+            this.ItemList.ItemsSource = failed;
+            if (failed.Count == 0 && this.SaveAction()) {
+                this.Window.Close();
             }
         }
     }

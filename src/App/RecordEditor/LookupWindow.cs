@@ -7,22 +7,22 @@ using System.Windows.Input;
 namespace App.RecordEditor {
 
     public enum DialogMode {
-        bpg,
+        Select,
     }
 
     public enum LookupKind {
-        bmt,
-        bmj,
+        Code,
+        Owner,
     }
 
     /// <summary>
-    /// A column of the lookup's rows (bee) and the box that takes its value (bef).
+    /// A column of the lookup's rows and the box that takes its value.
     /// </summary>
     public class LookupParameter {
 
-        public string bee { get; set; }
+        public string Column { get; set; }
 
-        public TextBox bef { get; set; }
+        public TextBox Target { get; set; }
     }
 
     /// <summary>
@@ -41,7 +41,7 @@ namespace App.RecordEditor {
             this.parameters = parameters;
             Shared.MyQuery query = Shared.MyConnect.HandedIn.AddQuery(source, new List<QueryParameter>(), true);
             while (query.Status) {
-                this.rows.Add(parameters.Select(parameter => query.FieldGet(parameter.bee)).ToArray());
+                this.rows.Add(parameters.Select(parameter => query.FieldGet(parameter.Column)).ToArray());
                 query.Skip();
             }
             query.FreeQuery();
@@ -64,7 +64,7 @@ namespace App.RecordEditor {
         private void Pick() {
             if (this.list.SelectedIndex >= 0) {
                 for (int i = 0; i < this.parameters.Count; i++) {
-                    this.parameters[i].bef.Text = this.rows[this.list.SelectedIndex][i];
+                    this.parameters[i].Target.Text = this.rows[this.list.SelectedIndex][i];
                 }
                 this.DialogResult = true;
             }
@@ -80,7 +80,7 @@ namespace App.RecordEditor {
         /// Looks the value up in the table under the fields' key columns. True when a row is
         /// found, with its result field in text; false with "" otherwise.
         /// </summary>
-        public bool agi(FormBinder binder, string column, string value, int width, LookupKind kind, string table, List<QueryField> fields, string resultField, out string text) {
+        public bool Lookup(FormBinder binder, string column, string value, int width, LookupKind kind, string table, List<QueryField> fields, string resultField, out string text) {
             fields.ForEach(field => field.SetValue(value));
             string where = string.Join(" AND ", fields.Select(field => "`" + field.Name + "` = ?"));
             Shared.MyQuery query = Shared.MyConnect.HandedIn.AddQuery(string.Format("SELECT `{0}` FROM `{1}` WHERE {2}", resultField, table, where), fields, true);

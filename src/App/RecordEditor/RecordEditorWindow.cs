@@ -38,9 +38,9 @@ namespace App.RecordEditor {
 
         private readonly ValueFormatter formatter = new ValueFormatter();
 
-        private readonly Shared.MyConnect connection = (Shared.MyConnect)ValueFormatter.nas(StringTable.ckg(-490489048));
+        private readonly Shared.MyConnect connection = (Shared.MyConnect)ValueFormatter.Resolve(StringTable.GetString(-490489048));
 
-        private readonly RecordStore recordStore = new RecordStore((string)ValueFormatter.nas(StringTable.ckg(-490489032)));
+        private readonly RecordStore recordStore = new RecordStore((string)ValueFormatter.Resolve(StringTable.GetString(-490489032)));
 
         private readonly LookupService lookupService = new LookupService();
 
@@ -72,59 +72,59 @@ namespace App.RecordEditor {
 
         private void LoadRecord(string key) {
 
-            this.query = this.queryHelper.clx(key, null);
+            this.query = this.queryHelper.ReadRecord(key, null);
             if (this.query.Status) {
                 this.binder = new FormBinder {
-                    bms = StringTable.ckg(-490480522),
-                    bnb = this,
-                    bnf = new RefreshAction(this.RefreshLookups),
-                    bnk = EditMode.bmt,
-                    bne = new SaveAction(this.SaveRecord),
-                    bng = this.itemList,
-                    bnh = this.saveButton,
+                    TableName = StringTable.GetString(-490480522),
+                    Window = this,
+                    RefreshAction = new RefreshAction(this.RefreshLookups),
+                    Mode = EditMode.Update,
+                    SaveAction = new SaveAction(this.SaveRecord),
+                    ItemList = this.itemList,
+                    SaveButton = this.saveButton,
                 };
-                this.binder.bni.Add(this.binder.bnm(StringTable.ckg(-490498431), this.query.FieldGet(StringTable.ckg(-490498431)), new FieldDelegate(this.binder.bns), this.nameLabel, this.nameInput, null));
-                this.binder.bni.Add(this.binder.bnm(StringTable.ckg(-490567714), this.query.FieldGetDouble(StringTable.ckg(-490567714)), new FieldDelegate(this.binder.bns), this.valueLabel1, this.valueInput1, null));
-                this.binder.bni.Add(this.binder.bnm(StringTable.ckg(-490567689), this.query.FieldGetDouble(StringTable.ckg(-490567689)), new FieldDelegate(this.binder.bns), this.valueLabel2, this.valueInput2, null));
+                this.binder.Fields.Add(this.binder.CreateField(StringTable.GetString(-490498431), this.query.FieldGet(StringTable.GetString(-490498431)), new FieldDelegate(this.binder.AcceptAny), this.nameLabel, this.nameInput, null));
+                this.binder.Fields.Add(this.binder.CreateField(StringTable.GetString(-490567714), this.query.FieldGetDouble(StringTable.GetString(-490567714)), new FieldDelegate(this.binder.AcceptAny), this.valueLabel1, this.valueInput1, null));
+                this.binder.Fields.Add(this.binder.CreateField(StringTable.GetString(-490567689), this.query.FieldGetDouble(StringTable.GetString(-490567689)), new FieldDelegate(this.binder.AcceptAny), this.valueLabel2, this.valueInput2, null));
                 // An empty code column shows a second column's value instead. Save writes the code
                 // box back to the code column only, so saving fills the code column with that
                 // fallback value.
-                this.binder.bni.Add(this.binder.bnm(StringTable.ckg(-490480051), (this.query.FieldGet(StringTable.ckg(-490480051)) == string.Empty) ? this.query.FieldGet(StringTable.ckg(-490498993)) : this.query.FieldGet(StringTable.ckg(-490480051)), new FieldDelegate(this.ValidateCode), this.codeLabel, this.codeInput, new System.Collections.Generic.List<ColumnBinding> {
+                this.binder.Fields.Add(this.binder.CreateField(StringTable.GetString(-490480051), (this.query.FieldGet(StringTable.GetString(-490480051)) == string.Empty) ? this.query.FieldGet(StringTable.GetString(-490498993)) : this.query.FieldGet(StringTable.GetString(-490480051)), new FieldDelegate(this.ValidateCode), this.codeLabel, this.codeInput, new System.Collections.Generic.List<ColumnBinding> {
                     new ColumnBinding {
-                        bao = System.Windows.Input.Key.F1,
-                        bap = new KeyHandler(this.ShowCodeLookup),
-                        baq = this.codeLookupButton,
+                        Key = System.Windows.Input.Key.F1,
+                        Handler = new KeyHandler(this.ShowCodeLookup),
+                        Button = this.codeLookupButton,
                     },
                 }));
-                this.binder.bni.Add(this.binder.bnm(StringTable.ckg(-490568187), this.query.FieldGetDouble(StringTable.ckg(-490568187)), new FieldDelegate(this.binder.bns), this.amountLabel, this.amountInput, null));
+                this.binder.Fields.Add(this.binder.CreateField(StringTable.GetString(-490568187), this.query.FieldGetDouble(StringTable.GetString(-490568187)), new FieldDelegate(this.binder.AcceptAny), this.amountLabel, this.amountInput, null));
                 // An empty date stays empty rather than being read as a date and formatted.
-                this.binder.bni.Add(this.binder.bnm(StringTable.ckg(-490498222), (this.query.FieldGet(StringTable.ckg(-490498222)) != string.Empty) ? this.formatter.amt(this.query.FieldGetDate(StringTable.ckg(-490498222))) : string.Empty, new FieldDelegate(this.ValidateDates), this.dateLabel, this.dateInput, new System.Collections.Generic.List<ColumnBinding> {
+                this.binder.Fields.Add(this.binder.CreateField(StringTable.GetString(-490498222), (this.query.FieldGet(StringTable.GetString(-490498222)) != string.Empty) ? this.formatter.FormatValue(this.query.FieldGetDate(StringTable.GetString(-490498222))) : string.Empty, new FieldDelegate(this.ValidateDates), this.dateLabel, this.dateInput, new System.Collections.Generic.List<ColumnBinding> {
                     new ColumnBinding {
-                        bao = System.Windows.Input.Key.F1,
-                        bap = new KeyHandler(this.binder.nfd),
+                        Key = System.Windows.Input.Key.F1,
+                        Handler = new KeyHandler(this.binder.SetToday),
                     },
                 }));
-                this.binder.bni.Add(this.binder.bnm(StringTable.ckg(-490477606), this.query.FieldGet(StringTable.ckg(-490477606)), new FieldDelegate(this.ValidateOwner), this.ownerLabel, this.ownerInput, new System.Collections.Generic.List<ColumnBinding> {
+                this.binder.Fields.Add(this.binder.CreateField(StringTable.GetString(-490477606), this.query.FieldGet(StringTable.GetString(-490477606)), new FieldDelegate(this.ValidateOwner), this.ownerLabel, this.ownerInput, new System.Collections.Generic.List<ColumnBinding> {
                     new ColumnBinding {
-                        bao = System.Windows.Input.Key.F1,
-                        bap = new KeyHandler(this.ShowOwnerLookup),
-                        baq = this.ownerLookupButton,
+                        Key = System.Windows.Input.Key.F1,
+                        Handler = new KeyHandler(this.ShowOwnerLookup),
+                        Button = this.ownerLookupButton,
                     },
                 }));
-                this.binder.bni.Add(this.binder.bnm(StringTable.ckg(-490480095), this.query.FieldGetDouble(StringTable.ckg(-490480095)), new FieldDelegate(this.binder.bns), this.rateLabel, this.rateInput, null));
-                this.binder.bni.Add(this.binder.bnm(StringTable.ckg(-490480065), this.query.FieldGetDouble(StringTable.ckg(-490480065)), new FieldDelegate(this.binder.bns), this.limitLabel, this.limitInput, null));
+                this.binder.Fields.Add(this.binder.CreateField(StringTable.GetString(-490480095), this.query.FieldGetDouble(StringTable.GetString(-490480095)), new FieldDelegate(this.binder.AcceptAny), this.rateLabel, this.rateInput, null));
+                this.binder.Fields.Add(this.binder.CreateField(StringTable.GetString(-490480065), this.query.FieldGetDouble(StringTable.GetString(-490480065)), new FieldDelegate(this.binder.AcceptAny), this.limitLabel, this.limitInput, null));
                 // Same empty-date rule as the first date.
-                this.binder.bni.Add(this.binder.bnm(StringTable.ckg(-490480109), (this.query.FieldGet(StringTable.ckg(-490480109)) != string.Empty) ? this.formatter.amt(this.query.FieldGetDate(StringTable.ckg(-490480109))) : string.Empty, new FieldDelegate(this.binder.bno), this.endDateLabel, this.endDateInput, new System.Collections.Generic.List<ColumnBinding> {
+                this.binder.Fields.Add(this.binder.CreateField(StringTable.GetString(-490480109), (this.query.FieldGet(StringTable.GetString(-490480109)) != string.Empty) ? this.formatter.FormatValue(this.query.FieldGetDate(StringTable.GetString(-490480109))) : string.Empty, new FieldDelegate(this.binder.CheckDate), this.endDateLabel, this.endDateInput, new System.Collections.Generic.List<ColumnBinding> {
                     new ColumnBinding {
-                        bao = System.Windows.Input.Key.F1,
-                        bap = new KeyHandler(this.binder.nfd),
+                        Key = System.Windows.Input.Key.F1,
+                        Handler = new KeyHandler(this.binder.SetToday),
                     },
                 }));
                 // A total of 0 shows another column's value. As with the code, save writes it into
                 // the total column.
-                this.binder.bni.Add(this.binder.bnm(StringTable.ckg(-490559996), (this.query.FieldGetDouble(StringTable.ckg(-490559996)) == 0) ? this.query.FieldGetDouble(StringTable.ckg(-490498088)) : this.query.FieldGetDouble(StringTable.ckg(-490559996)), new FieldDelegate(this.binder.bns), this.totalLabel, this.totalInput, null));
-                // Called only after all eleven fields have been added to bni.
-                this.binder.bnm();
+                this.binder.Fields.Add(this.binder.CreateField(StringTable.GetString(-490559996), (this.query.FieldGetDouble(StringTable.GetString(-490559996)) == 0) ? this.query.FieldGetDouble(StringTable.GetString(-490498088)) : this.query.FieldGetDouble(StringTable.GetString(-490559996)), new FieldDelegate(this.binder.AcceptAny), this.totalLabel, this.totalInput, null));
+                // Called only after all eleven fields have been added to Fields.
+                this.binder.Bind();
             }
             else {
                 // When the load query fails, no binder is built and saving is disabled. The dialog
@@ -135,24 +135,24 @@ namespace App.RecordEditor {
 
         private bool ValidateDates() {
 
-            return this.queryHelper.clv(this.nameInput.Text, this.dateInput, this.rateInput, this.limitInput, this.endDateInput);
+            return this.queryHelper.ValidateDates(this.nameInput.Text, this.dateInput, this.rateInput, this.limitInput, this.endDateInput);
         }
 
         private bool ShowCodeLookup() {
 
-            LookupWindow db = new LookupWindow(StringTable.ckg(-490479669), new System.Collections.Generic.List<LookupParameter> {
+            LookupWindow lookup = new LookupWindow(StringTable.GetString(-490479669), new System.Collections.Generic.List<LookupParameter> {
                 new LookupParameter {
-                    bee = StringTable.ckg(-490479675),
-                    bef = this.codeInput,
+                    Column = StringTable.GetString(-490479675),
+                    Target = this.codeInput,
                 },
                 new LookupParameter {
-                    bee = StringTable.ckg(-490479625),
-                    bef = this.codeLookupText,
+                    Column = StringTable.GetString(-490479625),
+                    Target = this.codeLookupText,
                 },
-            }, DialogMode.bpg) {
+            }, DialogMode.Select) {
                 Owner = this,
             };
-            db.ShowDialog();
+            lookup.ShowDialog();
             // Always reports success, whether the user picks a row or cancels. A chosen value
             // lands directly in codeInput and codeLookupText.
             return true;
@@ -160,14 +160,14 @@ namespace App.RecordEditor {
 
         private bool ValidateCode() {
             QueryField field = new QueryField();
-            field.qd(StringTable.ckg(-490479675));
-            field.qe(string.Empty);
-            System.Collections.Generic.List<QueryField> g = new System.Collections.Generic.List<QueryField> {
+            field.SetName(StringTable.GetString(-490479675));
+            field.SetValue(string.Empty);
+            System.Collections.Generic.List<QueryField> fields = new System.Collections.Generic.List<QueryField> {
                 field,
             };
             string text;
-            bool found = this.lookupService.agi(this.binder, StringTable.ckg(-490480051), this.binder.bnn(StringTable.ckg(-490480051)), 4, LookupKind.bmt, StringTable.ckg(-490479620), g, StringTable.ckg(-490479625), out text);
-            // The description is overwritten even when nothing is found, so it shows whatever agi
+            bool found = this.lookupService.Lookup(this.binder, StringTable.GetString(-490480051), this.binder.GetInputText(StringTable.GetString(-490480051)), 4, LookupKind.Code, StringTable.GetString(-490479620), fields, StringTable.GetString(-490479625), out text);
+            // The description is overwritten even when nothing is found, so it shows whatever Lookup
             // returned for the current code.
             this.codeLookupText.Text = text;
             return found;
@@ -175,32 +175,32 @@ namespace App.RecordEditor {
 
         private bool ShowOwnerLookup() {
 
-            LookupWindow db = new LookupWindow(StringTable.ckg(-490479709), new System.Collections.Generic.List<LookupParameter> {
+            LookupWindow lookup = new LookupWindow(StringTable.GetString(-490479709), new System.Collections.Generic.List<LookupParameter> {
                 new LookupParameter {
-                    bee = StringTable.ckg(-490479683),
-                    bef = this.ownerInput,
+                    Column = StringTable.GetString(-490479683),
+                    Target = this.ownerInput,
                 },
                 new LookupParameter {
-                    bee = StringTable.ckg(-490479634),
-                    bef = this.ownerLookupText,
+                    Column = StringTable.GetString(-490479634),
+                    Target = this.ownerLookupText,
                 },
-            }, DialogMode.bpg) {
+            }, DialogMode.Select) {
                 Owner = this,
             };
-            db.ShowDialog();
+            lookup.ShowDialog();
             // Always true; a picked value is written into ownerInput and ownerLookupText.
             return true;
         }
 
         private bool ValidateOwner() {
             QueryField field = new QueryField();
-            field.qd(StringTable.ckg(-490479683));
-            field.qe(string.Empty);
-            System.Collections.Generic.List<QueryField> g = new System.Collections.Generic.List<QueryField> {
+            field.SetName(StringTable.GetString(-490479683));
+            field.SetValue(string.Empty);
+            System.Collections.Generic.List<QueryField> fields = new System.Collections.Generic.List<QueryField> {
                 field,
             };
             string text;
-            bool found = this.lookupService.agi(this.binder, StringTable.ckg(-490477606), this.binder.bnn(StringTable.ckg(-490477606)), 2, LookupKind.bmj, StringTable.ckg(-490479661), g, StringTable.ckg(-490479634), out text);
+            bool found = this.lookupService.Lookup(this.binder, StringTable.GetString(-490477606), this.binder.GetInputText(StringTable.GetString(-490477606)), 2, LookupKind.Owner, StringTable.GetString(-490479661), fields, StringTable.GetString(-490479634), out text);
             // Same as the code check: the owner description follows the lookup result even when
             // nothing is found.
             this.ownerLookupText.Text = text;
@@ -208,54 +208,54 @@ namespace App.RecordEditor {
         }
 
         private bool SaveRecord() {
-            Shared.MyQuery @as;
-            QueryOptions by;
-            int g;
-            string r = StringTable.ckg(-490481609);
+            Shared.MyQuery saveQuery;
+            QueryOptions transaction;
+            int result;
+            string condition = StringTable.GetString(-490481609);
             QueryField keyField = new QueryField();
-            keyField.qd(StringTable.ckg(-490498431));
-            keyField.qe(this.nameInput.Text);
-            System.Collections.Generic.List<QueryField> db = new System.Collections.Generic.List<QueryField> {
+            keyField.SetName(StringTable.GetString(-490498431));
+            keyField.SetValue(this.nameInput.Text);
+            System.Collections.Generic.List<QueryField> keys = new System.Collections.Generic.List<QueryField> {
                 keyField,
             };
             // The row is located by the name box's current text, not by recordKey, so the update
             // or delete hits whatever name is typed at save time.
-            @as = this.connection.AddQuery(StringTable.ckg(-490597347) + r, db, true);
-            by = this.connection.BeginTransaction();
+            saveQuery = this.connection.AddQuery(StringTable.GetString(-490597347) + condition, keys, true);
+            transaction = this.connection.BeginTransaction();
             // Cleared before the puts below so that only the fields set here go into the write.
-            @as.ClearFieldsInfo();
+            saveQuery.ClearFieldsInfo();
             // The key column is only written on the branch that inserts; the update and delete
-            // branches find the row through r and db.
-            if (this.binder.bnk == EditMode.bmd) {
-                @as.FieldPut(StringTable.ckg(-490498431), this.nameInput.Text);
+            // branches find the row through condition and keys.
+            if (this.binder.Mode == EditMode.Insert) {
+                saveQuery.FieldPut(StringTable.GetString(-490498431), this.nameInput.Text);
             }
-            @as.FieldPut(StringTable.ckg(-490567714), this.formatter.nbp(this.valueInput1.Text), true);
-            @as.FieldPut(StringTable.ckg(-490567689), this.formatter.nbp(this.valueInput2.Text), true);
-            @as.FieldPut(StringTable.ckg(-490480051), this.codeInput.Text, true);
-            @as.FieldPut(StringTable.ckg(-490568187), this.formatter.nbp(this.amountInput.Text), true);
-            @as.FieldPutDate(StringTable.ckg(-490498222), this.dateInput.Text);
-            @as.FieldPut(StringTable.ckg(-490477606), this.ownerInput.Text, true);
-            @as.FieldPut(StringTable.ckg(-490480095), this.formatter.nbp(this.rateInput.Text), true);
-            @as.FieldPut(StringTable.ckg(-490480065), this.formatter.nbp(this.limitInput.Text), true);
-            @as.FieldPutDate(StringTable.ckg(-490480109), this.endDateInput.Text);
-            @as.FieldPut(StringTable.ckg(-490559996), this.formatter.nbp(this.totalInput.Text), true);
-            if (this.binder.bnk == EditMode.bmd) {
-                g = @as.Insert(this.binder.bms, by);
+            saveQuery.FieldPut(StringTable.GetString(-490567714), this.formatter.ToNumberText(this.valueInput1.Text), true);
+            saveQuery.FieldPut(StringTable.GetString(-490567689), this.formatter.ToNumberText(this.valueInput2.Text), true);
+            saveQuery.FieldPut(StringTable.GetString(-490480051), this.codeInput.Text, true);
+            saveQuery.FieldPut(StringTable.GetString(-490568187), this.formatter.ToNumberText(this.amountInput.Text), true);
+            saveQuery.FieldPutDate(StringTable.GetString(-490498222), this.dateInput.Text);
+            saveQuery.FieldPut(StringTable.GetString(-490477606), this.ownerInput.Text, true);
+            saveQuery.FieldPut(StringTable.GetString(-490480095), this.formatter.ToNumberText(this.rateInput.Text), true);
+            saveQuery.FieldPut(StringTable.GetString(-490480065), this.formatter.ToNumberText(this.limitInput.Text), true);
+            saveQuery.FieldPutDate(StringTable.GetString(-490480109), this.endDateInput.Text);
+            saveQuery.FieldPut(StringTable.GetString(-490559996), this.formatter.ToNumberText(this.totalInput.Text), true);
+            if (this.binder.Mode == EditMode.Insert) {
+                result = saveQuery.Insert(this.binder.TableName, transaction);
             }
-            else if (this.binder.bnk == EditMode.bmt) {
-                g = @as.Update(this.binder.bms, r, db, by);
+            else if (this.binder.Mode == EditMode.Update) {
+                result = saveQuery.Update(this.binder.TableName, condition, keys, transaction);
             }
             else {
-                g = @as.Delete(this.binder.bms, r, db, by);
+                result = saveQuery.Delete(this.binder.TableName, condition, keys, transaction);
             }
             // A negative result from any of the three writes rolls the transaction back. A result
             // of zero or more commits it.
-            if (g >= 0) {
-                this.saved = this.connection.Commit(by);
+            if (result >= 0) {
+                this.saved = this.connection.Commit(transaction);
                 // Copies back only when the commit succeeded and the calling form's record set
                 // still reports this dialog's key in the key column; otherwise the target boxes on
                 // the calling form stay untouched.
-                if (this.saved && (this.records.blb(StringTable.ckg(-490498431)) == this.recordKey)) {
+                if (this.saved && (this.records.GetValue(StringTable.GetString(-490498431)) == this.recordKey)) {
                     this.targetValue1.Text = this.valueInput1.Text;
                     this.targetValue2.Text = this.valueInput2.Text;
                     this.targetCode.Text = this.codeInput.Text;
@@ -268,20 +268,20 @@ namespace App.RecordEditor {
                 }
             }
             else {
-                this.connection.Rollback(by);
+                this.connection.Rollback(transaction);
             }
             // Reached after both commit and rollback, so the save query is freed on every path. A
             // commit that fails is rolled back as the transaction is released, and the save fails.
-            @as.FreeQuery();
-            return g >= 0 && this.saved;
+            saveQuery.FreeQuery();
+            return result >= 0 && this.saved;
         }
 
         private bool RefreshLookups() {
 
             // Refills all three description boxes from the current inputs and always returns true.
-            this.nameLookupText.Text = this.queryHelper.clv(StringTable.ckg(-490480522), StringTable.ckg(-490498431), this.nameInput.Text, StringTable.ckg(-490494097), null);
-            this.codeLookupText.Text = this.queryHelper.clv(StringTable.ckg(-490479620), StringTable.ckg(-490479675), this.codeInput.Text, StringTable.ckg(-490479625), null);
-            this.ownerLookupText.Text = this.queryHelper.clv(StringTable.ckg(-490479661), StringTable.ckg(-490479683), this.ownerInput.Text, StringTable.ckg(-490479634), null);
+            this.nameLookupText.Text = this.queryHelper.Lookup(StringTable.GetString(-490480522), StringTable.GetString(-490498431), this.nameInput.Text, StringTable.GetString(-490494097), null);
+            this.codeLookupText.Text = this.queryHelper.Lookup(StringTable.GetString(-490479620), StringTable.GetString(-490479675), this.codeInput.Text, StringTable.GetString(-490479625), null);
+            this.ownerLookupText.Text = this.queryHelper.Lookup(StringTable.GetString(-490479661), StringTable.GetString(-490479683), this.ownerInput.Text, StringTable.GetString(-490479634), null);
             return true;
         }
 
