@@ -568,7 +568,7 @@ public sealed partial class ReportBuilder
 
                         #region Saida do ficheiro de dados
                         // The file name is made from the journal, the company value and two client
-                        // fields, all passed through amv, with the extension added after.
+                        // fields, all passed through FormatValue, with the extension added after.
                         string _fileName = Path.Combine(pasta, numberFormatter.FormatValue(string.Format(StringTable.GetString(-490513654), _jornal, _contabilidade, _qMov.FieldGet(StringTable.GetString(-490494097)), _qMov.FieldGet(StringTable.GetString(-490498554)))) + StringTable.GetString(-490513648));
                         // Called before the save so the target path can be written.
                         Directories.EnsureDirectory(_fileName);

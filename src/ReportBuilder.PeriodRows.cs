@@ -469,7 +469,7 @@ public sealed partial class ReportBuilder
                 target.FieldPut(StringTable.GetString(-490533681), totals[i].Section);
                 target.FieldPut(StringTable.GetString(-490533725), totals[i].GetKey());
                 target.FieldPut(StringTable.GetString(-490533711), totals[i].GetValue());
-                // Only totals for which ngx() is true get the rounded, adjustment and difference
+                // Only totals for which IsActive is true get the rounded, adjustment and difference
                 // fields. The others keep only the raw value.
                 if (totals[i].IsActive)
                 {

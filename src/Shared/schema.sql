@@ -1,4 +1,4 @@
--- The tables that the library's own code reads: settings for ConfigReader2, and the message
+-- The tables that the library's own code reads: settings for ConfigReader, and the message
 -- texts for LookupKey and Localizer.
 CREATE TABLE settings (
     name VARCHAR(100) PRIMARY KEY,
